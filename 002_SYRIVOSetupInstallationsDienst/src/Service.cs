@@ -1,0 +1,63 @@
+using SYRIVO.Setup.InstallationsDienst.BusinessLogik;
+using System;
+using System.ServiceProcess;
+using System.Threading;
+
+namespace SYRIVO.Setup.InstallationsDienst
+{
+    public partial class Service : ServiceBase
+    {
+        IController _controller = new Controller();
+
+        public Service()
+        {
+            // Subscribed before InitializeComponent so exceptions on any thread are traced from
+            // construction on.
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+
+            InitializeComponent();
+
+            AutoLog = false;
+            CanPauseAndContinue = false;
+            CanShutdown = true;
+            CanStop = true;
+        }
+
+        protected override void OnShutdown()
+        {
+            base.OnShutdown();
+
+            _controller.Stop();
+
+            // Checked after Stop returns, so only an installation still running then is logged.
+            if (_controller.IsBusy)
+            {
+                EventLog.WriteEntry("System is being shut down, running installation process interrupted", System.Diagnostics.EventLogEntryType.Error);
+            }
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            // Asks the service control manager for 30 more seconds before the start counts as
+            // failed.
+            RequestAdditionalTime(30000);
+            
+            // Start runs on a pool thread so OnStart returns at once; its exceptions reach the
+            // unhandled exception trace.
+            ThreadPool.QueueUserWorkItem((arg) =>
+                                             {
+                                                 _controller.Start();
+                                             });
+        }
+
+        private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+        {
+            System.Diagnostics.Trace.TraceError(string.Format("Unhandeled Exception {1}{0}", e.ExceptionObject.ToString(), Environment.NewLine));
+        }
+
+        protected override void OnStop()
+        {
+            _controller.Stop();
+        }
+    }
+}

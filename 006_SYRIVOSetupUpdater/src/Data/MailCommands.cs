@@ -1,0 +1,17 @@
+namespace SYRIVO.Setup.Updater.Data
+{
+	/// <summary>
+	/// Contains known email commands which are relevant in different communication scenarios like
+	/// 1. connection manager / installation service
+	/// </summary>
+	public enum MailCommands
+	{
+		AreYouThere = 0x0000,
+		GiveMeProgressInformations = 0x0001,
+		YesImThere = 0x0002,
+		ProgressInformationDelivery = 0x0003,
+		OpenMainWindow = 0x0004,
+		ExecuteInstallation = 0x0005,
+		InstallFinished = 0x0006
+	}
+}

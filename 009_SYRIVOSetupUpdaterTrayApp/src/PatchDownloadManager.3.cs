@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Linq;
+using SYRIVO.Setup.Updater.Data;
+
+namespace SYRIVO.Setup.Updater.TrayApp
+{
+    /// <summary>
+    /// Maps files reported by the base class's in-progress downloads to pending patch installations
+    /// in it, matched by file name.
+    /// </summary>
+    public class PatchDownloadManager : DownloadManager
+    {
+        public IEnumerable<Patch> GetDownloadingPatches(Package package)
+        {
+            foreach (string downloadingFile in GetDownloadingFiles(package))
+            {
+                // Only the first installation with this file name is used; a file with no matching
+                // installation is skipped, not reported.
+                PatchInstallation progress = it.Where(p => p.FileName == downloadingFile)
+                                               .FirstOrDefault();
+                if (progress != null)
+                {
+                    // Lazy iterator: it is read each time the caller advances, not when the method
+                    // is called.
+                    yield return progress.PatchToInstall;
+                }
+            }
+        }
+
+        public IEnumerable<PatchInstallation> GetDownloadingPatches()
+        {
+            foreach (string downloadingFile in GetDownloadingFiles())
+            {
+                PatchInstallation progress = it.Where(p => p.FileName == downloadingFile)
+                                               .FirstOrDefault();
+                if (progress != null)
+                {
+                    yield return progress;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+
+namespace SYRIVO.Helper.Diagnostics
+{
+    public static class FileOptimizer
+    { 
+        /// <summary>
+        /// Example: "%TEMP%\log.txt" becomes the temp folder path combined with "log.txt".
+        /// </summary>
+        public static string ReplaceTemp(string fileName)
+        {
+            return ReplacePercent(fileName, "%TEMP%", Path.GetTempPath);
+        }
+
+        public static string ReplaceCommonAppData(string fileName)
+        {
+            return ReplacePercent(fileName, "%COMMONAPPDATA%",
+                () => System.Environment.GetFolderPath(
+                    System.Environment.SpecialFolder.CommonApplicationData));
+        }
+
+        public static string ReplacePercent(string fileName, string percent, Func<string> action)
+        {
+            string subfileName = fileName;
+            int tempbegin = fileName.ToUpper().IndexOf(percent);
+            // The token match ignores case, since the name is upper-cased, but the token itself
+            // must be given in upper case. Names of 8 characters or fewer are returned unchanged.
+            if (tempbegin >= 0 && fileName.Length > 8)
+            {
+                // Steps past a backslash right after the token so Path.Combine receives a relative
+                // part; a rooted second part would make Combine discard the folder.
+                if (tempbegin + percent.Length < fileName.Length && fileName[tempbegin + percent.Length] == '\\')
+                    tempbegin++;
+                // Any text before the token is dropped; only the part after it is kept.
+                subfileName = Path.Combine(action(), fileName.Substring(Math.Min(tempbegin + percent.Length, fileName.Length)));
+            }
+            return subfileName;
+        }
+
+        /// <summary>
+        /// Reopens text-writer trace listeners whose file name still holds a literal %TEMP% so they
+        /// write into the real temp folder instead. Any failure is ignored.
+        /// </summary>
+        public static void OptimizeTextWriterTraceListener()
+        {
+            try
+            {
+                var listenersToBeAdded = new List<TraceListener>();
+                foreach (TraceListener item in Trace.Listeners)
+                {
+                    if (item is TextWriterTraceListener)
+                    {
+                        var traceListener = item as TextWriterTraceListener;
+                        var fileName = string.Empty;
+                        if (traceListener.Writer != null)
+                            fileName = ((FileStream)((StreamWriter)traceListener.Writer).BaseStream).Name;
+                        int tempbegin = fileName.ToUpper().IndexOf("%TEMP%");
+                        // Greater than zero, not >= 0: the opened name is a full path, so the
+                        // token never sits at the start. The 6 skipped characters are the length
+                        // of "%TEMP%".
+                        if (tempbegin > 0)
+                        {
+                            var subfileName = Path.GetTempPath() + fileName.Substring(tempbegin + 6);
+                            var newListener = new TextWriterTraceListener(subfileName, traceListener.Name);
+                            newListener.Filter = traceListener.Filter;
+                            listenersToBeAdded.Add(newListener);
+                        }
+                    }
+                }
+                foreach (var item in listenersToBeAdded)
+                {
+                    // Removing by name swaps out the old listener; the new one keeps the same name
+                    // and filter.
+                    Trace.Listeners.Remove(item.Name);
+                    Trace.Listeners.Add(item);
+                }
+            }
+            catch
+            { }
+
+        }
+    }
+}
