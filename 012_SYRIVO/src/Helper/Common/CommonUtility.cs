@@ -557,7 +557,7 @@ namespace SYRIVO.Helper.Common {
 		/// </summary>
 		/// <param name="format"></param>
 		/// <param name="args"></param>
-		public static string FormatString(this string format, params object[] args) {
+		public static string FormatString(string format, params object[] args) {
 			return string.Format(CultureInfo.InvariantCulture, format, args);
 		}
 
