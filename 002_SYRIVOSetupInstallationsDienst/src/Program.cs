@@ -1,5 +1,5 @@
 using System.ServiceProcess;
-using SYRIVO.Setup.Helper.Tracing;
+using SYRIVO.Helper.Diagnostics;
 
 namespace SYRIVO.Setup.InstallationsDienst
 {
@@ -8,7 +8,7 @@ namespace SYRIVO.Setup.InstallationsDienst
         static void Main()
         {
             // Called before the service is built, so its tracing is already affected.
-            Optimizer.OptimizeTextWriterTraceListener();
+            FileOptimizer.OptimizeTextWriterTraceListener();
             ServiceBase.Run(new ServiceBase[] { new Service() });
         }
     }

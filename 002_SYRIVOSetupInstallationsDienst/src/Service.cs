@@ -39,8 +39,14 @@ namespace SYRIVO.Setup.InstallationsDienst
         protected override void OnStart(string[] args)
         {
             // Asks the service control manager for 30 more seconds before the start counts as
-            // failed.
-            RequestAdditionalTime(30000);
+            // failed. mono-service has none to ask (NotImplementedException); the start goes on.
+            try
+            {
+                RequestAdditionalTime(30000);
+            }
+            catch (NotImplementedException)
+            {
+            }
             
             // Start runs on a pool thread so OnStart returns at once; its exceptions reach the
             // unhandled exception trace.

@@ -38,7 +38,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
             var pathCommonData = string.Format(@"{0}\{1}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), HostInfo.GetThisNamespaceName());
 
             this.pathDownloadDirectory = string.Concat(pathCommonData, Strings.PATH_DOWNLOAD_DIRECTORY_REL);
-            this.pathInstDirectory = string.Concat(pathCommonData, Strings.PATH_INST_DIRECTORY_REL);
+            this.pathInstDirectory = Path.Combine(pathCommonData, Strings.PATH_INST_DIRECTORY_REL);
 
 
             Trace.TraceInformation("--Controller()");

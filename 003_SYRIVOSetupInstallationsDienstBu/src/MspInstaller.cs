@@ -1,4 +1,5 @@
 using SYRIVO.Helper.Common;
+using SYRIVO.Helper.IO;
 using SYRIVO.Setup.Helper.Msi;
 using SYRIVO.Setup.Updater;
 using SYRIVO.Setup.Updater.Data;
@@ -26,7 +27,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
 
                 if (IsValid(instFile))
                 {
-                    var path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)), Strings.PATH_INST_DIRECTORY, instFile.FileName);
+                    var path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), HostInfo.GetThisNamespaceName()), Strings.PATH_INST_DIRECTORY_REL, instFile.FileName);
                     Trace.TraceInformation("--InstallMsi installing {0} ", path);
 
                     if (!Security.IsTrusted(path))

@@ -102,6 +102,24 @@ namespace SYRIVO.Setup.Updater {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Busy.
+        /// </summary>
+        public static string MESSAGE_BUSY {
+            get {
+                return ResourceManager.GetString("MESSAGE_BUSY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to NotBusy.
+        /// </summary>
+        public static string MESSAGE_NOTBUSY {
+            get {
+                return ResourceManager.GetString("MESSAGE_NOTBUSY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to .msp.
         /// </summary>
         public static string MSP_EXTENSION {

@@ -552,7 +552,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
             _status.LastErrorType = e.ErrorType;
             TraceStop();
             if (ErrorOccured != null)
-                ErrorOccured(this, new ErrorOccuredEventArgs(StringResources.ResolveString(1056973727), ErrorOccuredType.AfterInstall));
+                ErrorOccured(this, new ErrorOccuredEventArgs(ResourceStrings.ResolveString(1056973727), ErrorOccuredType.AfterInstall));
         }
 
         private ProductCollection GetInstallationsFromRegistry()

@@ -5,7 +5,7 @@ using SYRIVO.Setup.Updater.Data;
 
 namespace SYRIVO.Setup.Updater.TrayApp
 {
-  public class PatchDownloadManager : DownloadManager
+  public partial class PatchDownloadManager : DownloadManager
   {
     /// <summary>
     /// Hides the base method rather than overriding it, so a call through a DownloadManager
@@ -16,7 +16,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
       foreach (DownloadFile _file in base.GetDownloadingFiles())
       {
         // Yields null for a file with no matching patch.
-        PatchInstallation _patchInstallation = PatchInstallations.Where(v => v.PatchToInstall.Id == _file.Id).FirstOrDefault();
+        PatchInstallation _patchInstallation = PatchesToDownload.Where(v => v.PatchToInstall.Id == _file.Id).FirstOrDefault();
 
         yield return _patchInstallation;
       }
@@ -28,7 +28,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
       {
         // With no match, _patchInstallation is null and the next line throws
         // NullReferenceException.
-        PatchInstallation _patchInstallation = PatchInstallations.Where(v => v.PatchToInstall.Id == _file.Id).FirstOrDefault();
+        PatchInstallation _patchInstallation = PatchesToDownload.Where(v => v.PatchToInstall.Id == _file.Id).FirstOrDefault();
 
         yield return _patchInstallation.PatchToInstall;
       }

@@ -12,21 +12,17 @@ using SYRIVO.Setup.Updater.Interfaces;
 using SYRIVO.Setup.Updater.Model;
 using System.Collections.ObjectModel;
 using SYRIVO.Setup.Helper.Common;
-using SYRIVO.Helper.Common.Extensions;
 using SYRIVO.Setup.Updater.Helper.Common;
 
 using SYRIVO.Helper.Diagnostics;
 using SYRIVO.Helper.Common;
-using SYRIVO.Setup.Helper.WebRequest;
-using SYRIVO.Helper.Common.Allgemein;
-using SYRIVO.Helper.Common.Types;
 
 namespace SYRIVO.Setup.Updater.TrayApp
 {
     /// <summary>
     /// Klasse die den Dateidownload für Patches per BITS steuert.
     /// </summary>
-    public class PatchDownloadManager : DownloadManager
+    public partial class PatchDownloadManager : DownloadManager
     {
         #region Members (2)
 
@@ -192,8 +188,8 @@ namespace SYRIVO.Setup.Updater.TrayApp
         /// patches mathing the criterias in the correlating <see cref="SharpBits.Base.JobState">JobState</see>.
         /// </summary>
         /// <param name="state">The needed state so take.</param>
-        /// <returns>A enumeration of <see cref="Patch">Patches</see>.</returns>
-        public IEnumerable<Patch> GetDownloadingPatches(JobState state)
+        /// <returns>A enumeration of <see cref="PatchInstallation">PatchInstallations</see>.</returns>
+        public IEnumerable<PatchInstallation> GetDownloadingPatches(JobState state)
         {
             var allItems = new ObservableCollection<PatchInstallation>();
             LoggingManager.TraceVerbose("Start patches from downloading jobs");
@@ -204,7 +200,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
             // Release visibile patch infos
             foreach (var pi in PatchesToDownload)
             {
-                LoggingManager.Instance.TraceVerboseDocked(Assembly.GetCallingAssembly(), "Request epilogue of correlating job");
+                LoggingManager.TraceVerbose("Request epilogue of correlating job");
                 job = GetCorrespondingRequestJob(pi.PatchToInstall);
                 // Patches without a matching job are skipped.
                 if (job != null)

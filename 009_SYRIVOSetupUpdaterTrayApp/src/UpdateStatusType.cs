@@ -15,6 +15,24 @@ namespace SYRIVO.Setup.Updater.TrayApp
       Started,
       RebootRequired,
       InstallationSuccess,
-      ProductAncestorsAvailable
+      ProductAncestorsAvailable,
+      /// <summary>
+      /// Read by the notifier (updates-available text); nothing sets it.
+      /// </summary>
+      ConnectionDialupPause,
+
+      // The views (010) read the values above under these names. Aliases stay last, so the
+      // members above keep their numbers.
+      Start = Started,
+      Status = Started,
+      None = NoUpdates,
+      Check = UpdateSearchInProgress,
+      Download = DownloadInProgress,
+      Install = InstallationInProgress,
+      UpdatesError = Error,
+      NewIncrementals = UpdatesAvailable,
+      RestartNeeded = RebootRequired,
+      InstallationSucceeded = InstallationSuccess,
+      NewPackagesInstalled = InstallationSuccess
     }
 }

@@ -6,6 +6,7 @@ using SYRIVO.Helper.WPF;
 using SYRIVO.Setup.Updater.Data;
 using SYRIVO.Setup.Updater.Model;
 using SYRIVO.Setup.Updater.TrayApp.Images;
+using CommandType = SYRIVO.Setup.Updater.TrayApp.Images.CommandType;
 
 namespace SYRIVO.Setup.Updater.TrayApp
 {

@@ -1,8 +1,5 @@
-using SYRIVO.Setup.Common;
-using SYRIVO.Setup.Updater.Data.Common;
+using System.IO;
 using SYRIVO.Setup.Updater.Data;
-using SYRIVO.Setup.Updater.Data.Source;
-using SYRIVO.Setup.Updater.Data.Patch;
 using SYRIVO.Setup.Updater.Model;
 using SYRIVO.Setup.Updater.TrayApp;
 using DownloadManager.ViewModel;
@@ -19,7 +16,7 @@ namespace DownloadManager
         public void Go()
         {
             // The folder is set before Start so downloads land there from the first file.
-            _downloadManager.DownloadFolder = @"c:\temp\downloadtest";
+            _downloadManager.DownloadFolder = Path.Combine(Path.GetTempPath(), "downloadtest");
             _downloadManager.Start();
             // Restoring after Start makes the manager raise FileAdded for saved downloads, which
             // fills the grid through the collection's handler.

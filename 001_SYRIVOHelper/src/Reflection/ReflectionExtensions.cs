@@ -1,3 +1,5 @@
+extern alias SyrivoHelper;
+
 namespace SYRIVO.Helper.Reflection
 {
     #region
@@ -5,6 +7,8 @@ namespace SYRIVO.Helper.Reflection
     using System;
     using System.Linq.Expressions;
     using System.Reflection;
+
+    using ReflectionUtility = SyrivoHelper::SYRIVO.Helper.Reflection.ReflectionUtility;
 
     #endregion
 

@@ -34,5 +34,25 @@ namespace SYRIVO.Setup.Updater.Data
         /// Indicates that the downloader was stopped due to no connection to the server.
         /// </summary>
         Suspended,
+
+        /// <summary>
+        /// The requested file is loading (the BITS job connects or transfers): same as <see cref="Downloading"/>.
+        /// </summary>
+        Loading = Downloading,
+
+        /// <summary>
+        /// The requested file waits for a connection (the BITS job is queued): same as <see cref="Queued"/>.
+        /// </summary>
+        WaitingForConnection = Queued,
+
+        /// <summary>
+        /// The download of the requested file is paused (the BITS job is suspended): same as <see cref="Suspended"/>.
+        /// </summary>
+        Paused = Suspended,
+
+        /// <summary>
+        /// The requested file is downloaded and taken over: same as <see cref="Downloaded"/>.
+        /// </summary>
+        Completed = Downloaded,
 	};
 }

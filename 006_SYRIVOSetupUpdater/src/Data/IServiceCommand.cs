@@ -1,6 +1,5 @@
 using System;
 
-using SYRIVO.Helper.Common.Serialization;
 
 namespace SYRIVO.Setup.Updater.Data
 {

@@ -1,6 +1,5 @@
 using System;
 
-using SYRIVO.Helper.Common.Serialization;
 
 using SYRIVO.Setup.Helper.Msi;
 

@@ -605,7 +605,7 @@ namespace SYRIVO.Setup.Updater.Data
 		/// <returns></returns>
 		public static X509Certificate2 GetCertificateFromFile(string filePath)
 		{
-			return (X509Certificate2)X509Certificate.CreateFromSignedFile(filePath);
+			return new X509Certificate2(X509Certificate.CreateFromSignedFile(filePath));
 		}
 
 		/// <summary>

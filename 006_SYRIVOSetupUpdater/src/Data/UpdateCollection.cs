@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 
 using SYRIVO.Helper.Common;
-using SYRIVO.Helper.Common.Serialization;
 using System.Linq;
 using SYRIVO.Setup.Updater.Data;
 using System.Runtime.Serialization;

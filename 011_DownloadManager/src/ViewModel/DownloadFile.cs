@@ -1,7 +1,6 @@
 using System;
 using SYRIVO.Helper.WPF;
 using SYRIVO.Setup.Updater.TrayApp;
-using SYRIVO.Setup.Updater.Data.Common;
 using System.Windows.Input;
 using SYRIVO.Setup.Updater.Data;
 

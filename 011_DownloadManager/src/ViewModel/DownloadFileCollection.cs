@@ -1,11 +1,7 @@
 using SYRIVO.Helper.WPF;
 using SYRIVO.Helper.WPF.DialogService;
-using SYRIVO.Setup.Common;
 using SYRIVO.Setup.Updater;
 using SYRIVO.Setup.Updater.Data;
-using SYRIVO.Setup.Updater.Data.Common;
-using SYRIVO.Setup.Updater.Data.Patch;
-using SYRIVO.Setup.Updater.Data.Source;
 using SYRIVO.Setup.Updater.Model;
 using SYRIVO.Setup.Updater.TrayApp;
 using System;

@@ -6,9 +6,9 @@ namespace SYRIVO.Setup.Updater.TrayApp.ConfigurationWindow
 {
     public sealed class ResourceWrapper
     {
-        private static Configuration.Strings applicationStrings = new Configuration.Strings();
+        private static Updater.Configuration.Strings applicationStrings = new Updater.Configuration.Strings();
 
-        public Configuration.Strings ApplicationStrings
+        public Updater.Configuration.Strings ApplicationStrings
         {
             get { return applicationStrings; }
         }

@@ -21,7 +21,7 @@ namespace SYRIVO.Setup.Updater.TrayApp.ConfigurationWindow
 
         [NonSerialized] private readonly RelayCommand<Window> _cancelCommand;
 
-        private readonly Configuration.Configuration _configuration;
+        private readonly Configuration _configuration;
 
         private readonly ReadOnlyCollection<UpdateCheckTimeListItem>
             _updateCheckTimeListItems;
@@ -42,7 +42,7 @@ namespace SYRIVO.Setup.Updater.TrayApp.ConfigurationWindow
         /// </summary>
         public ConfigurationWindowViewModel()
         {
-            _configuration = new Configuration.Configuration();
+            _configuration = new Configuration();
             _configuration.Load();
 
             // The list is built once per view model and cannot change afterwards.

@@ -117,7 +117,7 @@ namespace SYRIVO.Helper.Common {
 		}
 
 		public static IList GetLocalizedValues(Type enumType) {
-			return typeof(EnumUtility).InvokeGenericStatic<IList>("GetLocalizedValues", enumType, null);
+			return typeof(EnumUtility).InvokeGenericStatic<IList>("GetLocalizedValues", enumType, new object[] { Array.CreateInstance(enumType, 0) });
 		}
 
 		/// <summary>
@@ -148,7 +148,7 @@ namespace SYRIVO.Helper.Common {
 			MemberInfo[] localizedMemberInfo = type.GetFields().Where(fieldInfo_ => !fieldInfo_.IsSpecialName).ToArray();
 
 			//Gets all values.
-			var values = (TEnum[])Enum.GetValues(type);
+			var values = localizedMemberInfo.Select(memberInfo_ => (TEnum)((FieldInfo)memberInfo_).GetValue(null)).ToArray();
 			for(int i = 0; i < values.Length; i++) {
 				list.Add(new KeyValuePair<TEnum, string>(values[i], DisplayUtility.GetDisplayName(localizedMemberInfo[i])));
 			}

@@ -1113,9 +1113,7 @@ namespace SYRIVO.Helper.Reflection
 			{
 				CommonUtility.Hash(ref numHash, parameterType.GetHashCode());
 			}
-			// Unlike the constructor and member keys, the flags are not hashed in here. A static
-			// and an instance lookup with the same type, name and parameter types therefore get
-			// the same key and share whichever MethodInfo was cached first.
+			CommonUtility.Hash(ref numHash, flags.GetHashCode());
 			int nKey = (int)CommonUtility.Avalanche(numHash);
 
 			// The first result is kept for good, including null when no method matches.

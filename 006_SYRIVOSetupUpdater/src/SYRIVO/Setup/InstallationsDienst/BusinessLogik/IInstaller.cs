@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 
 using SYRIVO.Helper.Common;
-using SYRIVO.Helper.Common.Serialization;
 using SYRIVO.Setup.Helper.Msi;
 using SYRIVO.Setup.Updater.Data;
 

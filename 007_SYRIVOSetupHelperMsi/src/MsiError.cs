@@ -1,0 +1,26 @@
+namespace SYRIVO.Setup.Helper.Msi
+{
+    /// <summary>
+    /// The Windows Installer error codes that an installation returns (values of winerror.h).
+    /// </summary>
+    public enum MsiError
+    {
+        ERROR_SUCCESS = 0,
+        ERROR_INVALID_PARAMETER = 87,
+        ERROR_INSTALL_SERVICE_FAILURE = 1601,
+        ERROR_INSTALL_USEREXIT = 1602,
+        ERROR_INSTALL_FAILURE = 1603,
+        ERROR_UNKNOWN_PRODUCT = 1605,
+        ERROR_BAD_CONFIGURATION = 1610,
+        ERROR_INSTALL_ALREADY_RUNNING = 1618,
+        ERROR_INSTALL_PACKAGE_INVALID = 1620,
+        ERROR_PATCH_PACKAGE_OPEN_FAILED = 1635,
+        ERROR_PATCH_PACKAGE_INVALID = 1636,
+        ERROR_PATCH_PACKAGE_UNSUPPORTED = 1637,
+        ERROR_INVALID_COMMAND_LINE = 1639,
+        ERROR_SUCCESS_REBOOT_INITIATED = 1641,
+        ERROR_PATCH_TARGET_NOT_FOUND = 1642,
+        ERROR_PATCH_PACKAGE_REJECTED = 1643,
+        ERROR_SUCCESS_REBOOT_REQUIRED = 3010,
+    }
+}
