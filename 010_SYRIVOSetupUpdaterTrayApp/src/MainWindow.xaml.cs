@@ -127,14 +127,6 @@ namespace SYRIVO.Setup.Updater.TrayApp
       Show();
     }
 
-    /// <summary>
-    /// The configuration window loads, and on OK saves, the configuration file itself.
-    /// </summary>
-    private void Settings_Click(object sender, RoutedEventArgs e)
-    {
-      new ConfigurationWindow.ConfigurationWindow().ShowDialog();
-    }
-
     private void NotifyIcon_MouseClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
       Trace.TraceInformation("NotifyIcon Clicked");
