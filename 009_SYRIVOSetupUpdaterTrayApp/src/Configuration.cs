@@ -36,7 +36,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
         /// The time defines a duration which has to pass between the download finish event and starting the installation.
         /// The format is the xsd duration format: http://www.w3.org/TR/xmlschema-2/#duration
         /// </summary>
-        private TimeSpan _installationTime = TimeSpan.Zero;
+        private TimeSpan _installationTime = TimeSpan.FromMinutes(10);
 
         /// <summary>
         /// if true then the app will download immediately the programm files
@@ -153,9 +153,6 @@ namespace SYRIVO.Setup.Updater.TrayApp
             // minutes is written as "PT10M" and 90 minutes as "PT1H30M".
             get
             {
-                // DefaultValue does not set the starting value. A new instance holds
-                // TimeSpan.Zero, written as "PT0S". The attribute only makes XmlSerializer omit
-                // the element when the value equals "PT10M".
                 return XmlConvert.ToString(_installationTime);
             }
 

@@ -207,7 +207,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
 
         /// <summary>
         /// Startet den Downloadprozess: a BITS job for each file of <see cref="FilesToDownload"/> that
-        /// has none yet, every job of the list resumed.
+        /// has none yet, every job of the list resumed but one the user suspended.
         /// </summary>
         /// <param name="priority">Die zu verwendende Priorität für den BITSJob</param>
         /// <param name="manuallyInitiated">Handelt es sich um eine manuelle Ausführung?</param>
@@ -247,6 +247,12 @@ namespace SYRIVO.Setup.Updater.TrayApp
                         job.Cancel();
                         throw;
                     }
+                }
+                else if (job.State == JobState.Suspended)
+                {
+                    // Suspended by the user (SuspendDownload): stays so until ResumeDownload.
+                    UpdateFiles(job);
+                    continue;
                 }
                 job.Priority = priority;
 

@@ -10,7 +10,7 @@ if [ $# -ne 3 ]; then
 fi
 file=$1
 # The signed content must end with a newline, so that the marker starts a line of its own.
-if [ -s "$file" ] && [ -n "$(tail -c 1 "$file")" ]; then
+if [ -s "$file" ] && [ "$(tail -c 1 "$file" | od -An -tx1 | tr -d ' \n')" != 0a ]; then
   echo >> "$file"
 fi
 signature=$(openssl cms -sign -binary -outform DER -in "$file" -signer "$2" -inkey "$3" | base64 -w0)

@@ -114,22 +114,24 @@ namespace SYRIVO.Tests.Downloads
                     WaitFor(() => message != null);
                     Assert.Equal(DownloadFileStatusType.Paused, big.Status);
 
-                    server.Open();
-                    manager.ResumeDownload(big);
-                    WaitFor(() => big.Status == DownloadFileStatusType.Completed);
-                    Assert.Equal(Path.Combine(folder, "big.bin"), big.LocalFilePath);
-                    Assert.Equal(data, File.ReadAllBytes(big.LocalFilePath));
-                    Assert.Equal(1.0, manager.PercentDownloaded);
-
+                    // Adding a download starts the list again; the suspended one stays suspended.
                     var missing = new SYRIVO.Setup.Updater.TrayApp.DownloadFile { Url = server.Url("missing.bin") };
                     manager.FilesToDownload.Add(missing);
                     manager.Start();
+                    Assert.Equal(DownloadFileStatusType.Paused, big.Status);
                     WaitFor(() => missing.Status == DownloadFileStatusType.Error);
                     Assert.Contains("404", missing.StatusText);
                     manager.CancelDownload(missing);
                     Assert.Same(missing, removed);
                     Assert.Null(manager.GetCorrespondingJob(missing.Url));
                     Assert.Equal(new[] { big }, manager.FilesToDownload.ToArray());
+
+                    server.Open();
+                    manager.ResumeDownload(big);
+                    WaitFor(() => big.Status == DownloadFileStatusType.Completed);
+                    Assert.Equal(Path.Combine(folder, "big.bin"), big.LocalFilePath);
+                    Assert.Equal(data, File.ReadAllBytes(big.LocalFilePath));
+                    Assert.Equal(1.0, manager.PercentDownloaded);
                 }
                 finally
                 {

@@ -160,6 +160,15 @@ namespace SYRIVO.Tests.TrayApp
         }
 
         [Fact]
+        public void Init_LoadsSavedInstallationTime_AlsoTheOneXmlLeavesOut()
+        {
+            var configuration = Manual();
+            configuration.InstallationTime = TimeSpan.FromMinutes(10);
+            using (var controller = Start(configuration))
+                Assert.Equal(TimeSpan.FromMinutes(10), controller.Configuration.InstallationTime);
+        }
+
+        [Fact]
         public void SkipTurn_DefersSearch_SearchForPatchesIfNecessaryRunsOnceDue()
         {
             using (var controller = Start(Manual()))

@@ -94,7 +94,17 @@ namespace UpdateServer
                 response.ContentLength64 = Math.Max(0, to - from + 1);
                 Console.WriteLine("{0} {1} -> {2} ({3} bytes)", context.Request.HttpMethod, name, response.StatusCode, response.ContentLength64);
                 if (context.Request.HttpMethod != "HEAD" && response.ContentLength64 > 0)
-                    response.OutputStream.Write(content, (int)from, (int)response.ContentLength64);
+                {
+                    try
+                    {
+                        response.OutputStream.Write(content, (int)from, (int)response.ContentLength64);
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is HttpListenerException)
+                    {
+                        // The client broke off the transfer (cancelled or suspended); the headers are sent already.
+                        Console.WriteLine("{0} {1} -> aborted: {2}", context.Request.HttpMethod, name, ex.Message);
+                    }
+                }
             }
             catch (Exception ex)
             {
