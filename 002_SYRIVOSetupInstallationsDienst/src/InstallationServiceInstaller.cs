@@ -20,10 +20,12 @@ namespace SYRIVO.Setup.InstallationsDienst
         private void InstallationServiceInstaller_AfterInstall(object sender, InstallEventArgs e)
         {
             // kick off the new service:
-            var ctrl = new ServiceController(Strings.SERVICE_NAME);
-            // Automatic start type only applies at boot, so the service is started right after
-            // installation.
-            ctrl.Start();
+            using (var ctrl = new ServiceController(Strings.SERVICE_NAME))
+            {
+                // Automatic start type only applies at boot, so the service is started right after
+                // installation.
+                ctrl.Start();
+            }
         }
 
         private void initInstaller()

@@ -27,10 +27,11 @@ namespace SYRIVO.Setup.InstallationsDienst
         {
             base.OnShutdown();
 
+            // Checked before Stop, which waits until the running installation has ended.
+            var isBusy = _controller.IsBusy;
             _controller.Stop();
 
-            // Checked after Stop returns, so only an installation still running then is logged.
-            if (_controller.IsBusy)
+            if (isBusy)
             {
                 EventLog.WriteEntry("System is being shut down, running installation process interrupted", System.Diagnostics.EventLogEntryType.Error);
             }

@@ -53,6 +53,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
             catch (Exception exc)
             {
                 Trace.TraceError("konstruktor mainctrl: {0}", exc.ToString());
+                throw;
             }
         }
         #endregion
@@ -61,7 +62,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
         #region Properties
         public bool IsBusy
         {
-            get { return mspInstaller.IsBusy || managerIsAlive; }
+            get { return mspInstaller.IsBusy || exeInstaller.IsBusy || managerIsAlive; }
         }
         #endregion Properties
 
@@ -115,7 +116,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
                     break;
 
                 case MailCommands.GetIsBusyCommand:
-                    PMBfilesize.TryWriteContent(new MailObject(new MailCommand(MailCommands.AnswerCommand, (this.mspInstaller.IsBusy ? Strings.MESSAGE_BUSY : Strings.MESSAGE_NOTBUSY)), PMB.Name, PMB.FileName));
+                    PMBfilesize.TryWriteContent(new MailObject(new MailCommand(MailCommands.AnswerCommand, (this.IsBusy ? Strings.MESSAGE_BUSY : Strings.MESSAGE_NOTBUSY)), PMB.Name, PMB.FileName));
                     break;
 
                 case MailCommands.InstFile:
@@ -199,11 +200,11 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
                 throw new ArgumentNullException("pfulpathes");
 
             DirectorySecurity ds = Directory.GetAccessControl(directory);
-            ds.AddAccessRule(new FileSystemAccessRule(identity, FileSystemRights.FullControl, AccessControlType.Allow));
+            ds.AddAccessRule(new FileSystemAccessRule(identity, FileSystemRights.ReadAndExecute | FileSystemRights.CreateFiles, AccessControlType.Allow));
             Directory.SetAccessControl(directory, ds);
         }
         /// <summary>
-        /// setzt Vollzugriff für Everyone auf die Verzeichnisse
+        /// erlaubt Everyone, die Verzeichnisse zu lesen und Dateien darin anzulegen
         /// </summary>
         private void SetStandardRights()
         {

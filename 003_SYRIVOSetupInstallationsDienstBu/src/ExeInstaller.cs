@@ -48,7 +48,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
 
             try
             {
-                var path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), HostInfo.GetThisNamespaceName()), Strings.PATH_INST_DIRECTORY_REL, instFile.FileName);
+                var path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), HostInfo.GetThisNamespaceName()), Strings.PATH_INST_DIRECTORY_REL, Path.GetFileName(instFile.FileName));
                 Trace.TraceInformation("--InstallExe installing {0} ", path);
 
                 if (!Security.IsTrusted(path))

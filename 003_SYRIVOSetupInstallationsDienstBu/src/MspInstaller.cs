@@ -27,7 +27,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
 
                 if (IsValid(instFile))
                 {
-                    var path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), HostInfo.GetThisNamespaceName()), Strings.PATH_INST_DIRECTORY_REL, instFile.FileName);
+                    var path = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), HostInfo.GetThisNamespaceName()), Strings.PATH_INST_DIRECTORY_REL, Path.GetFileName(instFile.FileName));
                     Trace.TraceInformation("--InstallMsi installing {0} ", path);
 
                     if (!Security.IsTrusted(path))

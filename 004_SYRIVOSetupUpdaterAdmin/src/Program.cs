@@ -87,7 +87,7 @@ namespace SYRIVO.Setup.Updater.Admin
                     {
                         Trace.TraceInformation("{0} was {1}. Service will be started now.", sc.DisplayName, sc.Status.ToString().ToLower(CultureInfo.CurrentCulture));
                         sc.Start();
-                        sc.WaitForStatus(ServiceControllerStatus.Running);
+                        sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                         // SpinUntil returns false if the status is still not Running after 30000
                         // ms (30 seconds). Refresh is needed because ServiceController caches
                         // Status until it is refreshed.

@@ -71,11 +71,11 @@ namespace SYRIVO.Setup.Helper.Msi
             // "{50100000-0109-1400-81A1-000000000001}".
             string filter = "{50100000-0109-" + dtfNumber.ToString() + "00-81A1-000000000001}";
 
-            // Null patch code and user SID with All contexts and states list every patch for this
-            // product, for the machine and all users.
+            // Null patch code and the user SID "S-1-1-0" (Everyone) with All contexts and states list
+            // every patch for this product, for the machine and all users.
             foreach (var patch in 
                 Microsoft.Deployment.WindowsInstaller.PatchInstallation.GetPatches(
-                    null, filter, null,
+                    null, filter, "S-1-1-0",
                     Microsoft.Deployment.WindowsInstaller.UserContexts.All,
                     Microsoft.Deployment.WindowsInstaller.PatchStates.All)
                 )

@@ -16,7 +16,8 @@ namespace SYRIVO.Tests.Data
         {
             Assert.Equal("1.2.3.4", new VersionType("1.2.3.4").ToString());
             Assert.Equal("1.2.0.0", VersionType.CreateVersion("1.2").ToString());
-            Assert.Throws<ArgumentException>(() => new VersionType("1.2"));
+            Assert.Equal("1.2.0.0", new VersionType("1.2").ToString());
+            Assert.Throws<ArgumentException>(() => new VersionType("1"));
             Assert.True(new VersionType("1.10.0").CompareTo(new VersionType("1.9.9.9")) > 0);
             Assert.True(new VersionType("2.0.0.1").CompareTo(new VersionType("2.0.0.2")) < 0);
             Assert.Equal(0, VersionType.CreateVersion("3.1.4").CompareTo(new VersionType(3, 1, 4)));
@@ -51,6 +52,7 @@ namespace SYRIVO.Tests.Data
             var updates = NewUpdates();
             Assert.Equal(2, updates.Count);
             Assert.Equal(0, new UpdateInstallationCollection(new UpdateCollection()).Count);
+            Assert.Equal("Bundles: " + Environment.NewLine + "Products: ", new UpdateCollection().ToString());
             var patches = updates.ProductInstallations[0].PatchInstallations;
             Assert.Equal(new[] { "p1.exe", "p2.msp" }, patches.Select(p => p.FileName));
             Assert.Equal(new[] { false, true }, patches.Select(p => p.IsOnlyMsp));

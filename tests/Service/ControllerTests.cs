@@ -97,12 +97,20 @@ namespace SYRIVO.Tests.InstallationService
             var unknownTarget = Patch(Guid.NewGuid(), true);
             Assert.Equal(MsiError.ERROR_PATCH_TARGET_NOT_FOUND, Send(MailCommands.InstFile, unknownTarget.Msp).Message);
             Assert.True(File.Exists(unknownTarget.FileName));
+            // A file named with a path outside the installation folder is looked for inside it.
+            var outside = Patch(productCode, true);
+            var elsewhere = Path.Combine(folder, outside.Msp.FileName);
+            File.Move(outside.FileName, elsewhere);
+            File.Move(outside.FileName + ".p7s", elsewhere + ".p7s");
+            outside.Msp.FileName = elsewhere;
+            Assert.Equal(MsiError.ERROR_INSTALL_PACKAGE_INVALID, Send(MailCommands.InstFile, outside.Msp).Message);
+            Assert.True(File.Exists(elsewhere));
         }
 
         [Fact]
         public void InstFile_Exe_RunsSilently_ExitCodeIsTheAnswer()
         {
-            var source = "class P { static int Main(string[] a) { return a.Length == 2 && a[0] == \"/quiet\" ? int.Parse(a[1]) : 1; } }";
+            var source = "class P { static int Main(string[] a) { System.Threading.Thread.Sleep(a.Length == 3 ? int.Parse(a[2]) : 0); return a.Length >= 2 && a[0] == \"/quiet\" ? int.Parse(a[1]) : 1; } }";
             var exe = Path.Combine(folder, "setup.exe");
             var result = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = exe }, source);
             Assert.False(result.Errors.HasErrors);
@@ -112,6 +120,15 @@ namespace SYRIVO.Tests.InstallationService
                 var file = Place(File.ReadAllBytes(exe), ".exe", new ExeFile { CommandLine = ((int)exitCode).ToString() }, true);
                 Assert.Equal(exitCode, Send(MailCommands.InstFile, file).Message);
                 Assert.Equal(exitCode != MsiError.ERROR_SUCCESS, File.Exists(Path.Combine(InstFolder, file.FileName)));
+            }
+
+            // While the file runs, the service is busy.
+            using (var install = new ReplyBox())
+            {
+                var slow = Place(File.ReadAllBytes(exe), ".exe", new ExeFile { CommandLine = "0 3000" }, true);
+                Assert.True(Service().TryWriteContent(new MailObject(new MailCommand(MailCommands.InstFile, slow), install.Box.Name, install.Box.FileName)));
+                Assert.True(SpinWait.SpinUntil(() => Strings.MESSAGE_BUSY.Equals(Send(MailCommands.GetIsBusyCommand, null).Message), 2500));
+                Assert.True(install.Mails.TryTake(out var done, 20000));
             }
         }
 
@@ -134,7 +151,7 @@ namespace SYRIVO.Tests.InstallationService
         {
             using (var reply = new ReplyBox())
             {
-                Assert.True(Service().TryWriteContent(new MailObject(new MailCommand(command, message), reply.Box.Name, reply.Box.FileName)));
+                Assert.True(SpinWait.SpinUntil(() => Service().TryWriteContent(new MailObject(new MailCommand(command, message), reply.Box.Name, reply.Box.FileName)), 5000));
                 Assert.True(reply.Mails.TryTake(out var answer, 20000));
                 Assert.Equal("UpdaterInstallationsDienst", answer.ReplyMailBoxName);
                 return (MailCommand)answer.Obj;

@@ -354,7 +354,7 @@ namespace SYRIVO.Setup.Updater.Data
 #region Write Data
 
 					int startFileName = inFile.LastIndexOf("\\") + 1;
-					string outFile = Path.GetDirectoryName(inFile) + "\\" + inFile.Substring(startFileName, inFile.LastIndexOf(".") - startFileName) + ".enc";
+					string outFile = Path.GetDirectoryName(inFile) + "\\" + Path.GetFileNameWithoutExtension(inFile.Substring(startFileName)) + ".enc";
 					string subDir = Path.GetDirectoryName(inFile) + "\\";
 
 					Directory.CreateDirectory(subDir);
@@ -420,7 +420,7 @@ namespace SYRIVO.Setup.Updater.Data
 
 				string subDir = Path.GetDirectoryName(inFile);
 
-				string OutFile = inFile.Substring(0, inFile.LastIndexOf(".")) + ".msi";
+				string OutFile = Path.ChangeExtension(inFile, ".msi");
 				using (FileStream inputFile = new FileStream(inFile, FileMode.Open))
 				{
 					inputFile.Seek(0, SeekOrigin.Begin);
@@ -609,7 +609,7 @@ namespace SYRIVO.Setup.Updater.Data
 		}
 
 		/// <summary>
-		/// Determines whether file is signed by RENVAREX.
+		/// Determines whether file is signed by RENVAREX and its signature verifies.
 		/// </summary>
 		/// <param name="filePath">The file path.</param>
 		/// <returns>
@@ -620,7 +620,7 @@ namespace SYRIVO.Setup.Updater.Data
 			try
 			{
 				X509Certificate2 certificate = GetCertificateFromFile(filePath);
-				return certificate.Thumbprint == "SIGNING_CERTIFICATE_THUMBPRINT";
+				return certificate.Thumbprint == "SIGNING_CERTIFICATE_THUMBPRINT" && IsTrusted(filePath);
 			}
 			catch
 			{

@@ -23,7 +23,7 @@ namespace SYRIVO.Setup.Updater.Data
 
 		public override string ToString()
 		{
-			return "Bundles: {0}{1}Products: {2}".FormatString(Bundles.ToString(), Environment.NewLine, Products.ToString());
+			return "Bundles: {0}{1}Products: {2}".FormatString(Bundles, Environment.NewLine, Products);
 		}
 	}
 
@@ -126,7 +126,7 @@ namespace SYRIVO.Setup.Updater.Data
 			}
 
 			string[] hex = sVersion.Split('.');
-			if (hex.Length < 3)
+			if (hex.Length < 2)
 			{
 				throw new ArgumentException("Version", sVersion);
 			}
