@@ -17,6 +17,11 @@ namespace DownloadManager.ViewModel
     public class DownloadFileCollection : ObservableCollection<DownloadFile>
     {
         PatchDownloadManager _downloadManager = PatchDownloadManager.Instance;
+        /// <summary>
+        /// Manager events arrive on its worker threads and scan the rows under this lock; rows are
+        /// added, removed and cleared under it too.
+        /// </summary>
+        object _syncRoot = new object();
 
         public ICommand AddDownloadCommand { get; private set; }
         public ICommand RefreshDownloadsCommand { get; private set; }
@@ -43,9 +48,12 @@ namespace DownloadManager.ViewModel
 
         private void _downloadManager_ErrorOccured(object sender, ErrorOccuredEventArgs e)
         {
-            foreach (var downloadFile in this)
+            lock (_syncRoot)
             {
-                downloadFile.RaisePropertiesChanged();
+                foreach (var downloadFile in this)
+                {
+                    downloadFile.RaisePropertiesChanged();
+                }
             }
         }
 
@@ -62,7 +70,10 @@ namespace DownloadManager.ViewModel
                         new Action(
                           () =>
                           {
-                              Add(fileToAdd);
+                              lock (_syncRoot)
+                              {
+                                  Add(fileToAdd);
+                              }
                           }
                     )
                    );
@@ -76,14 +87,17 @@ namespace DownloadManager.ViewModel
             if (e.RemovedFile != null)
             {
                 DownloadFile fileToRemove = null;
-                // The scan runs on the calling thread, not the dispatcher, so it can overlap adds
-                // or removes made on the UI thread.
-                foreach (var downloadFile in this)
+                // The scan runs on the calling thread, not the dispatcher; the lock keeps adds and
+                // removes made on the UI thread out of it.
+                lock (_syncRoot)
                 {
-                    if (downloadFile.IsItModel(e.RemovedFile))
+                    foreach (var downloadFile in this)
                     {
-                        fileToRemove = downloadFile;
-                        break;
+                        if (downloadFile.IsItModel(e.RemovedFile))
+                        {
+                            fileToRemove = downloadFile;
+                            break;
+                        }
                     }
                 }
                 if (fileToRemove != null)
@@ -92,7 +106,10 @@ namespace DownloadManager.ViewModel
                      new Action(
                        () =>
                        {
-                           Remove(fileToRemove);
+                           lock (_syncRoot)
+                           {
+                               Remove(fileToRemove);
+                           }
                        }
                   )
                 );
@@ -104,17 +121,23 @@ namespace DownloadManager.ViewModel
         void addDownload(object sender)
         {
             var s = ServiceLocator.Resolve<IDialogService>();
-            // The model is registered with the manager before the dialog, so it stays in
-            // FilesToDownload even when the dialog is cancelled.
+            // The model is registered with the manager only when the dialog is closed with OK; a
+            // cancelled dialog adds no download.
             SYRIVO.Setup.Updater.TrayApp.DownloadFile downloadFile = new SYRIVO.Setup.Updater.TrayApp.DownloadFile();
             DownloadFile viewModelDownloadFile = new DownloadFile(downloadFile);
+
+
+            if (s.ShowDialog<DownloadFileView>(this, viewModelDownloadFile) != true)
+            {
+                return;
+            }
             PatchDownloadManager.Instance.FilesToDownload.Add(downloadFile);
-
-
-            s.ShowDialog<DownloadFileView>(this, viewModelDownloadFile);
             // The row is added directly rather than through FileAdded, and Start then picks up the
             // new entry.
-            Add(viewModelDownloadFile);
+            lock (_syncRoot)
+            {
+                Add(viewModelDownloadFile);
+            }
             PatchDownloadManager.Instance.Start();
         }
 
@@ -122,7 +145,10 @@ namespace DownloadManager.ViewModel
         {
             // Clearing first lets the FileAdded events raised while restoring rebuild the list
             // without duplicate rows.
-            Clear();
+            lock (_syncRoot)
+            {
+                Clear();
+            }
             PatchDownloadManager.Instance.RestoreDownloadCollection();
         }
 
@@ -132,14 +158,18 @@ namespace DownloadManager.ViewModel
         }
 
         /// <summary>
-        /// Notifications are raised on the thread that fired the manager event; WPF marshals scalar
-        /// property changes to the binding.
+        /// Notifications are raised on the thread that fired the manager event, under the lock that
+        /// keeps rows from being added or removed meanwhile; WPF marshals scalar property changes to
+        /// the binding.
         /// </summary>
         void RaiseDownloadFilesPropertiesChanged()
         {
-            foreach (var downloadFile in this)
+            lock (_syncRoot)
             {
-                downloadFile.RaisePropertiesChanged();
+                foreach (var downloadFile in this)
+                {
+                    downloadFile.RaisePropertiesChanged();
+                }
             }
         }
 
