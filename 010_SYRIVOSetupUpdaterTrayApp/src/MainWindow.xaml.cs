@@ -16,8 +16,8 @@ namespace SYRIVO.Setup.Updater.TrayApp
     private bool _reallyCloseWindow ;
     private UpdateNotifier _taskbarNotifier;
     /// <summary>
-    /// A double click sets this. A pending single-click worker waits on it, so the notifier shows
-    /// only when no double click follows.
+    /// A double click sets this. A single click resets it before its worker waits on it, so the
+    /// notifier shows only when no double click follows.
     /// </summary>
     private AutoResetEvent _waitForDoubleClickEvent=new AutoResetEvent(false);
 
@@ -138,7 +138,8 @@ namespace SYRIVO.Setup.Updater.TrayApp
         // has passed without a double-click on the tray icon
         Trace.TraceInformation("NotifyIcon Clicked {0}", e.ChangedButton);
         // The wait runs on a pool thread so the UI thread stays responsive during the double-click
-        // interval.
+        // interval. Reset first: a double click while no worker waited leaves the event set.
+        _waitForDoubleClickEvent.Reset();
         System.Threading.ThreadPool.QueueUserWorkItem(obj =>
         {
           // WaitOne returns false on timeout, meaning no double click came within the system

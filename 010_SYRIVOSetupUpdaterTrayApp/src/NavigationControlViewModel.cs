@@ -83,5 +83,15 @@ namespace SYRIVO.Setup.Updater.TrayApp
                 Application.Current.Dispatcher.Invoke(new Action(() => OnPropertyChanged("CheckCommand")));
             }
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _viewController.Controller.UpdateStatus.PropertyChanged -= UpdateStatus_PropertyChanged;
+            }
+
+            base.Dispose(disposing);
+        }
     }
 }

@@ -22,8 +22,8 @@ namespace SYRIVO.Setup.Updater.TrayApp
                 {
                     this.openMainWindow();
                 });
-            // The controller keeps a reference to this view model through these two handlers for
-            // as long as they stay attached.
+            // The controller keeps a reference to this view model through these two handlers until
+            // Dispose detaches them.
             _viewController.Controller.UpdateStatus.PropertyChanged+=new PropertyChangedEventHandler(UpdateStatus_PropertyChanged);
             _viewController.Controller.DownloadProgress+=new EventHandler(Controller_DownloadProgress);
             // The builder gets the same status object the notifier reads, so ProgressMessage
@@ -161,6 +161,17 @@ namespace SYRIVO.Setup.Updater.TrayApp
         {
             _viewController.OpenMainWindow();
             _viewController.HideNotifier();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _viewController.Controller.UpdateStatus.PropertyChanged -= new PropertyChangedEventHandler(UpdateStatus_PropertyChanged);
+                _viewController.Controller.DownloadProgress -= new EventHandler(Controller_DownloadProgress);
+            }
+
+            base.Dispose(disposing);
         }
     }
 }

@@ -366,6 +366,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
 
                     try
                     {
+                        _mainWindow.Dispose();
                         _mainWindow = null;
                     }
                     catch (Exception e)
