@@ -115,7 +115,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
             // This static call neither takes the lock nor sets IsBusy, so it can run at the same
             // time as GetUpdates.
             IEnumerable<Guid> result = null;
-            SYRIVO.Helper.Diagnostics.LoggingManager.TraceStart<AutoUpdaterServiceConnectionManager>("GetUpdates");
+            SYRIVO.Helper.Diagnostics.LoggingManager.TraceStart<AutoUpdaterServiceConnectionManager>("GetUpgradeCodes");
             try
             {
                 string hashedConsumerId = string.Empty;

@@ -25,7 +25,8 @@ namespace SYRIVO.Setup.Updater.TrayApp
         public static bool IsBitsServiceCorrect()
         {
             // The service counts as correct if it is running, or at least not disabled so it can
-            // be started on demand.
+            // be started on demand. The shared controller caches its status until refreshed.
+            Controller.Refresh();
             return Controller.Status == ServiceControllerStatus.Running || Controller.GetStartType() != ServiceStartMode.Disabled;
         }
 
@@ -55,14 +56,16 @@ namespace SYRIVO.Setup.Updater.TrayApp
                 string currentPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().CodeBase.Replace("file:///", string.Empty));
                 string bitsPath = System.IO.Path.Combine(currentPath, @"CommandLine\BITSControl.exe");
                 ProcessStartInfo info = new ProcessStartInfo(string.Format(@"{0}", bitsPath), @" /START");
-                var startingProcess = System.Diagnostics.Process.Start(info);
-                // The wait ends after at most 60 seconds, even if the helper is still running, and
-                // its exit code is not read.
-                startingProcess.WaitForExit(60000);
+                using (var startingProcess = System.Diagnostics.Process.Start(info))
+                {
+                    // The wait ends after at most 60 seconds, even if the helper is still running, and
+                    // its exit code is not read.
+                    startingProcess.WaitForExit(60000);
+                }
             }
             catch (Exception ex)
             {
-                Trace.TraceError("bitsControl start command thrown an exception. Maybe administrator rights missing?", ex.ToString());
+                Trace.TraceError("bitsControl start command thrown an exception. Maybe administrator rights missing? {0}", ex.ToString());
                 throw;
             }
         }

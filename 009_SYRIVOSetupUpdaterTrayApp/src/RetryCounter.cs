@@ -56,8 +56,8 @@ namespace SYRIVO.Setup.Updater.TrayApp
 			lock (_lock)
 			{
 				// Only consecutive calls from the same source, compared case-insensitively, are
-				// counted. A call from another source sets the count back to 1 without taking over
-				// that source. Example: A, A, A gives 3; then B gives 1; then A gives 2.
+				// counted. A call from another source sets the count back to 1 and takes over that
+				// source. Example: A, A, A gives 3; then B gives 1; then B gives 2; then A gives 1.
 				if (string.IsNullOrWhiteSpace(lastSource) || lastSource.ToUpper().Equals(errorCaller.ToUpper()))
 				{
 					System.Threading.Interlocked.Increment(ref count);
@@ -66,6 +66,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
 				else
 				{
 					Reset();
+					lastSource = errorCaller;
 				}
 			}
 		}

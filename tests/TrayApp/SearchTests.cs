@@ -210,7 +210,7 @@ namespace SYRIVO.Tests.TrayApp
             counter.Increment("B");
             Assert.Equal(1, counter.Count);
             counter.Increment("A");
-            Assert.Equal(2, counter.Count);
+            Assert.Equal(1, counter.Count);
             counter.Reset();
             Assert.Equal(1, counter.Count);
             Assert.Throws<ArgumentNullException>(() => counter.Increment(" "));
