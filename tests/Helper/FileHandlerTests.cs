@@ -47,5 +47,16 @@ namespace SYRIVO.Tests.Helper
             Assert.False(File.Exists(_path));
             Assert.False(handler.IsBusy);
         }
+
+        [Fact]
+        public void FileHandler_ReadErrorOfTheFunction_IsNotWaitedOnAsALock()
+        {
+            File.WriteAllText(_path, "");
+            var handler = new FileHandler<Auftrag> { FilePath = _path };
+            Func<Stream, Auftrag> lies = stream => { new BinaryReader(stream).ReadInt32(); return null; };
+            Assert.True(Task.Run(() => Assert.Throws<EndOfStreamException>(() => handler.Deserialize(lies, false))).Wait(5000));
+            File.WriteAllText(_path, "");
+            Assert.True(Task.Run(() => Assert.Throws<EndOfStreamException>(() => FileHandler.ActionByLockingFile(_path, stream => new BinaryReader(stream).ReadInt32()))).Wait(5000));
+        }
     }
 }

@@ -84,8 +84,8 @@ namespace SYRIVO.Helper.IO
         public ComTyp ActionByLockingFileBack(string path, Func<Stream, ComTyp> function)
         {
             ComTyp result = default(ComTyp);
-            // Same unbounded 500 ms polling as the non-generic version, but it returns the
-            // function's result.
+            // Same unbounded 500 ms polling while the file is locked as the non-generic version,
+            // but it returns the function's result.
             while (true)
             {
                 try
@@ -99,7 +99,8 @@ namespace SYRIVO.Helper.IO
                     }
                 }
 
-                catch (IOException)
+                // 32 ERROR_SHARING_VIOLATION, 33 ERROR_LOCK_VIOLATION: the file is still held elsewhere.
+                catch (IOException e) when ((e.HResult & 0xFFFF) == 32 || (e.HResult & 0xFFFF) == 33)
                 {
                     try
                     {

@@ -17,8 +17,8 @@ namespace SYRIVO.Helper.IO
 
         public void Delete()
         {
-            // A file that is already gone is skipped; otherwise the wait below would loop forever
-            // on the missing file.
+            // A file that is already gone is skipped; otherwise the open below would throw
+            // FileNotFoundException.
             if (File.Exists(FilePath))
                 ActionByLockingFile(FilePath, stream =>
                 {
@@ -38,8 +38,9 @@ namespace SYRIVO.Helper.IO
         //http://stackoverflow.com/questions/50744/best-way-to-wait-for-file-to-be-usable-when-some-other-process-is-writing-it
         public static void ActionByLockingFile(string path, Action<Stream> action)
         {
-            // There is no timeout: this loops until the file opens, retrying every 500 ms on any
-            // IOException, including a missing file.
+            // There is no timeout: this loops while the file is locked (sharing or lock violation),
+            // retrying every 500 ms; any other IOException, e.g. a missing file or a failed read or
+            // delete in the action, reaches the caller.
             while (true)
             {
                 try
@@ -49,13 +50,13 @@ namespace SYRIVO.Helper.IO
                         LoggingManager.TraceInformation("Locked unlocked File {0}".FormatString(path));
                         action(stream);
                         // Breaking inside the using still disposes the stream; an exception from
-                        // the action that is not an IOException leaves the loop and reaches the
-                        // caller.
+                        // the action that is not a lock leaves the loop and reaches the caller.
                         break;
                     }
                 }
 
-                catch (IOException)
+                // 32 ERROR_SHARING_VIOLATION, 33 ERROR_LOCK_VIOLATION: the file is still held elsewhere.
+                catch (IOException e) when ((e.HResult & 0xFFFF) == 32 || (e.HResult & 0xFFFF) == 33)
                 {
                     try
                     {
