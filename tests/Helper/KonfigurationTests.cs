@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
+using SYRIVO.Helper.Common.Configuration;
 using SYRIVO.Helper.Common.Diagnostics;
 using SYRIVO.Helper.Reflection;
 using SYRIVO.Net.Global.Konfiguration;
@@ -64,6 +66,19 @@ namespace SYRIVO.Tests.Helper
             Assert.Contains("'Fehlt'", error.Message);
             error = Assert.Throws<BT_KonfigurationException>(() => BT_Konfiguration.GetKonfiguration<TestServerKonfiguration>("Basis"));
             Assert.Contains(typeof(TestServerKonfiguration).FullName, error.Message);
+            });
+        }
+
+        [Fact]
+        public void BT_BasisKonfigurationCollection_EnumeratesItsEntries_ProxyReadsTheirValues()
+        {
+            InFreshDomain(() =>
+            {
+            var konfigurationen = ((BasisConfigurationSection)ConfigurationManager.GetSection("BTNetSection")).Konfigurationen;
+            var namen = new List<string>();
+            while (namen.Count < 3 && konfigurationen.MoveNext()) namen.Add(konfigurationen.Current.BasisKonfigurationElement.Name);
+            Assert.Equal(new[] { "Basis", "TestServer" }, namen);
+            Assert.Equal("http://127.0.0.1:8080/", konfigurationen["TestServer"]["url"]);
             });
         }
     }

@@ -53,7 +53,7 @@ namespace SYRIVO.Net.Global.Konfiguration
 
     /// <summary>
     /// The setter removes an existing entry at the index before inserting. If the slot is empty, it
-    /// only inserts.
+    /// only inserts. The entry is kept wrapped in its proxy, as every child element.
     /// </summary>
     public BT_BasisKonfiguration this[int _index]
     {
@@ -63,11 +63,11 @@ namespace SYRIVO.Net.Global.Konfiguration
       }
       set
       {
-        if (BaseGet(_index) != null)
+        if (_index < Count && BaseGet(_index) != null)
         {
           BaseRemoveAt(_index);
         }
-        BaseAdd(_index, value);
+        BaseAdd(_index, new BT_BasisKonfigurationProxy<BT_BasisKonfiguration> { BasisKonfigurationElement = value });
       }
     }
 

@@ -166,9 +166,9 @@ namespace SYRIVO.Net.Global.Konfiguration
     /// <returns></returns>
     public object this[string _index]
     {
-      // Reads a value through the property definition that the inner element declares under this
-      // name.
-      get { return base[m_basisKonfigurationElement.Eigenschaften[_index]]; }
+      // Reads the value of the property that the inner element declares under this name from the
+      // inner element, which read the XML itself; this wrapper's own values stay unset.
+      get { return ((ConfigurationElement)(object)m_basisKonfigurationElement).ElementInformation.Properties[_index].Value; }
     }
 
     protected override bool SerializeElement(System.Xml.XmlWriter writer, bool serializeCollectionKey)

@@ -53,8 +53,9 @@ namespace SYRIVO.Net.Global.Konfiguration
     {
       try
       {
-        s_btNetSection = (BasisConfigurationSection)ConfigurationManager.GetSection(sectionName);
-        if (s_btNetSection == null)
+        // Filled in a local first, so a reader on another thread never sees the field null in between.
+        var section = (BasisConfigurationSection)ConfigurationManager.GetSection(sectionName);
+        if (section == null)
         {
           Configuration config;
           if (IsWeb)
@@ -69,9 +70,10 @@ namespace SYRIVO.Net.Global.Konfiguration
           if (sectionDeclarations.Count() == 1)
           {
             //dirty coding, aber ist sehr elegant
-            s_btNetSection = sectionDeclarations.First() as BasisConfigurationSection;
+            section = sectionDeclarations.First() as BasisConfigurationSection;
           }
         }
+        s_btNetSection = section;
       }
       catch (Exception ex)
       {

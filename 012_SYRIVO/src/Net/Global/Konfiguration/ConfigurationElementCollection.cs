@@ -63,7 +63,7 @@ namespace SYRIVO.Net.Global.Konfiguration
 
     public ElementTyp Current
     {
-      get { return (ElementTyp)GetEnumerator().Current; }
+      get { return (ElementTyp)Enumerator.Current; }
     }
 
     public void Dispose()
@@ -72,18 +72,25 @@ namespace SYRIVO.Net.Global.Konfiguration
 
     object System.Collections.IEnumerator.Current
     {
-      get { return (object)GetEnumerator().Current; }
+      get { return (object)Enumerator.Current; }
     }
 
-    #region shortlife wrapper auf GetEnumerator
+    #region wrapper auf einen von GetEnumerator geholten Enumerator
+    // MoveNext, Current und Reset arbeiten auf demselben Enumerator.
+    private System.Collections.IEnumerator m_enumerator;
+    private System.Collections.IEnumerator Enumerator
+    {
+      get { return m_enumerator ?? (m_enumerator = GetEnumerator()); }
+    }
+
     public bool MoveNext()
     {
-      return GetEnumerator().MoveNext();
+      return Enumerator.MoveNext();
     }
 
     public void Reset()
     {
-      GetEnumerator().Reset();
+      Enumerator.Reset();
     }
     #endregion
   }
