@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using SYRIVO.Helper.Common;
 using SYRIVO.Helper.Reflection;
 using Xunit;
 
@@ -16,6 +20,10 @@ namespace SYRIVO.Tests.Helper
             public int Addiere(int wert) => this.GetFieldValue<int>("_zaehler") + wert;
             public static string Statisch() => "statisch";
             public static T Gib<T>(T wert) => wert;
+            public static string Gib<T, U>(T wert, U zweiter) => wert + "/" + zweiter;
+            public int NurSchreiben { set { } }
+            public int this[int index] { get => index; set { } }
+            public int Zaehle(object a, object b, object c) => 3;
         }
 
         [Fact]
@@ -33,6 +41,35 @@ namespace SYRIVO.Tests.Helper
 
             var kopie = muster.CopyProperties(new Muster("z"));
             Assert.Equal("b", kopie.Name);
+
+            Assert.Equal("4/x", typeof(Muster).InvokeGenericStatic<string>("Gib", typeof(int), typeof(string), new object[] { 4, "x" }));
+            Assert.Null(typeof(Muster).CreateInstance<Muster>(new object[] { null }).Name);
+            Assert.Null(typeof(Muster).InvokeGenericStatic<string>("Gib", typeof(string), new object[] { null }));
+            Assert.True(typeof(Muster).TryCreateInstance(out object erzeugt, new object[] { "c" }));
+        }
+
+        [Fact]
+        public void Reflection_LookupsWhoseFormerHashKeysCollide_KeepTheirOwnMethod()
+        {
+            // The method cache was keyed by a 32-bit hash of type, name, parameter types and flags:
+            // look for a missing method name whose key equalled that of a call of Zaehle.
+            var werte = Enumerable.Range(1, 32).SelectMany(rang => new[] { Array.CreateInstance(typeof(int), new int[rang]), Array.CreateInstance(typeof(string), new int[rang]) }).ToArray();
+            Func<string, Type[], int> schluessel = (name, typen) =>
+            {
+                uint hash = 0;
+                CommonUtility.Hash(ref hash, typeof(Muster).GetHashCode());
+                CommonUtility.Hash(ref hash, name);
+                foreach (var typ in typen) CommonUtility.Hash(ref hash, typ.GetHashCode());
+                CommonUtility.Hash(ref hash, (BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetHashCode());
+                return CommonUtility.Avalanche(hash);
+            };
+            var aufrufe = new Dictionary<int, object[]>();
+            foreach (var a in werte) foreach (var b in werte) foreach (var c in werte) aufrufe[schluessel("Zaehle", new[] { a.GetType(), b.GetType(), c.GetType() })] = new object[] { a, b, c };
+            var fehlt = Enumerable.Range(0, int.MaxValue).Select(i => "Fehlt" + i).First(name => aufrufe.ContainsKey(schluessel(name, new Type[0])));
+
+            var muster = new Muster("a");
+            Assert.False(muster.TryInvoke(fehlt));
+            Assert.Equal(3, muster.Invoke<int>("Zaehle", aufrufe[schluessel(fehlt, new Type[0])]));
         }
 
         [Fact]

@@ -55,6 +55,7 @@ namespace SYRIVO.Tests.Special
             Assert.Equal(4, typeof(Muster).InvokeGenericStatic<int>("Gib", typeof(int), new object[] { 4 }));
             Assert.Equal("Name", muster.GetPropertyName(m => m.Name));
             Assert.False(muster.TryInvoke("Fehlt"));
+            Assert.True(typeof(Muster).TryCreateInstance(out object erzeugt, new object[] { "c" }));
         }
     }
 }

@@ -39,7 +39,7 @@ namespace SYRIVO.Helper.Reflection
         /// <param name="instance">The instance object.</param>
         /// <param name="parameters">The parameters to use when formulating the instance.</param>
         /// <returns>Returns a value indicating whether or not the creation instance was successful.</returns>
-        public static object TryCreateInstance(this Type type, out object instance, object[] parameters = null)
+        public static bool TryCreateInstance(this Type type, out object instance, object[] parameters = null)
         {
             // C# requires the callee to assign instance, so it holds a value whenever this call
             // returns normally, whatever the outcome.

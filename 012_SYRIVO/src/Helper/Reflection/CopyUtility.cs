@@ -5,8 +5,9 @@ namespace SYRIVO.Helper.Reflection {
   public static class CopyUtility {
     private const BindingFlags _allInstance = BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic;
     /// <summary>
-    /// Reads every writable instance property, including non-public ones, from the runtime type up
-    /// through all base types. Each name and value is passed to TrySetPropertyValue on the target.
+    /// Reads every readable and writable instance property that is not an indexer, including
+    /// non-public ones, from the runtime type up through all base types. Each name and value is
+    /// passed to TrySetPropertyValue on the target.
     /// Null arguments throw ArgumentNullException.
     /// </summary>
     public static TTarget CopyProperties<TSource, TTarget>(TSource source, TTarget target)
@@ -21,7 +22,7 @@ namespace SYRIVO.Helper.Reflection {
       var srcType = source.GetType();
       do {
         foreach (
-            var property in srcType.GetProperties(_allInstance).Where(propertyInfo_ => propertyInfo_.CanWrite)) {
+            var property in srcType.GetProperties(_allInstance).Where(propertyInfo_ => propertyInfo_.CanWrite && propertyInfo_.CanRead && propertyInfo_.GetIndexParameters().Length == 0)) {
           var srcValue = property.GetValue(source, null);
           target.TrySetPropertyValue(property.Name, srcValue);
         }

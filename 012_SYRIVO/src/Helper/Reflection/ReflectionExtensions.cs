@@ -18,10 +18,10 @@ namespace SYRIVO.Helper.Reflection {
         }
 
         /// <summary>
-        /// Unlike the generic overload below, this one returns Object rather than bool, and it
-        /// passes that value through as it comes back.
+        /// Like the generic overload below, this one returns ReflectionUtility's bool success flag
+        /// as it comes back.
         /// </summary>
-        public static Object TryCreateInstance( this Type type, out Object instance, object[] parameters = null ) {
+        public static bool TryCreateInstance( this Type type, out Object instance, object[] parameters = null ) {
             return ReflectionUtility.TryCreateInstance( type, out instance, parameters );
         }
 
@@ -120,7 +120,8 @@ namespace SYRIVO.Helper.Reflection {
 
         /// <summary>
         /// TClass is inferred from the static type of the receiver expression, so a variable typed
-        /// as a base class or interface passes that type rather than the runtime type. A Type
+        /// as a base class or interface passes that type; the lookup still uses the runtime type of
+        /// a non-null instance. A Type
         /// receiver binds to the non-generic overload below, because that overload is more
         /// specific.
         /// </summary>

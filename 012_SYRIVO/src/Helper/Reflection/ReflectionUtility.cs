@@ -10,9 +10,9 @@ namespace SYRIVO.Helper.Reflection
 	{
 		#region "\x304A"
 		// 変数
-		private static readonly ConcurrentDictionary<int, ConstructorInfo> _cachedConstructorInfoDictionary = new ConcurrentDictionary<int, ConstructorInfo>();
-		private static readonly ConcurrentDictionary<int, MethodInfo> _cachedMethodInfoDictionary = new ConcurrentDictionary<int, MethodInfo>();
-		private static readonly ConcurrentDictionary<Type, ConcurrentDictionary<int, object>> _cachedMemberInfoDictionary = new ConcurrentDictionary<Type, ConcurrentDictionary<int, object>>();
+		private static readonly ConcurrentDictionary<object, ConstructorInfo> _cachedConstructorInfoDictionary = new ConcurrentDictionary<object, ConstructorInfo>();
+		private static readonly ConcurrentDictionary<object, MethodInfo> _cachedMethodInfoDictionary = new ConcurrentDictionary<object, MethodInfo>();
+		private static readonly ConcurrentDictionary<Type, ConcurrentDictionary<object, object>> _cachedMemberInfoDictionary = new ConcurrentDictionary<Type, ConcurrentDictionary<object, object>>();
 		private const BindingFlags _allStatic = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
 		private const BindingFlags _allInstance = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 		#endregion
@@ -418,10 +418,9 @@ namespace SYRIVO.Helper.Reflection
 		/// <returns>判定結果</returns>
 		public static bool HasProperty<TClass>(TClass instance, string propertyName)
 		{
-			// The lookup uses the compile-time TClass, not instance.GetType(), so a property
-			// declared only on a derived runtime type is not found. The instance itself is never
-			// read.
-			return HasProperty(typeof(TClass), propertyName);
+			// The lookup uses the runtime type of the instance, so a property declared only on a
+			// derived type is found too; a null instance falls back to the compile-time TClass.
+			return HasProperty(instance != null ? instance.GetType() : typeof(TClass), propertyName);
 		}
 
 		/// <summary>
@@ -667,7 +666,7 @@ namespace SYRIVO.Helper.Reflection
 		{
 			var parameterTypes = GerParameterTypes(parameters);
 			// Only the given type argument is applied. A method that takes two type parameters
-			// fails MakeGenericMethod with ArgumentException.
+			// is skipped.
 			var methodInfo = GetCachedMethodInfo(instance.GetType(), methodName, new[] { genericArgumentType }, parameterTypes, _allInstance);
 
 			result = default(TResult);
@@ -711,9 +710,8 @@ namespace SYRIVO.Helper.Reflection
 		public static bool TryInvokeGeneric<TResult>(object instance, out TResult result, string methodName, Type genericArgumentType1, Type genericArgumentType2, object[] parameters = null)
 		{
 			var parameterTypes = GerParameterTypes(parameters);
-			// Two type arguments: a generic method that takes one type parameter, if it has the
-			// same name and comes first, throws ArgumentException before later overloads are
-			// tried.
+			// Two type arguments: a generic method of the same name that takes one type
+			// parameter is skipped.
 			var methodInfo = GetCachedMethodInfo(instance.GetType(), methodName, new[] { genericArgumentType1, genericArgumentType2 }, parameterTypes, _allInstance);
 
 			result = default(TResult);
@@ -942,9 +940,9 @@ namespace SYRIVO.Helper.Reflection
 			for (int i = 0; i < result.Length; i++)
 			{
 				// Each argument's runtime type decides which overload or constructor matches. A
-				// null element throws NullReferenceException here, so null cannot be passed as an
-				// argument.
-				result[i] = parameters[i].GetType();
+				// null argument has no runtime type; it is kept as null and matches any parameter
+				// that can hold null.
+				result[i] = parameters[i] == null ? null : parameters[i].GetType();
 			}
 			return result;
 		}
@@ -1041,43 +1039,39 @@ namespace SYRIVO.Helper.Reflection
 		// リフレクション時に使用したConstructorInfoをキャッシュに保存し、返す
 		private static ConstructorInfo GetCachedConstructorInfo(Type type, Type[] parameterTypes, BindingFlags flags)
 		{
-			// ハッシュ値を求める
-			uint numHash = 0x00;
-			CommonUtility.Hash(ref numHash, type.GetHashCode());
+			// キーを求める
+			// The key holds the type, flags and parameter types themselves (nested tuples compare
+			// them item by item), so only the same lookup shares an entry. The order matters: the
+			// same parameter types in a different order give a different key.
+			object key = Tuple.Create(type, flags, parameterTypes.Length);
 			foreach (var parameterType in parameterTypes)
 			{
-				CommonUtility.Hash(ref numHash, parameterType.GetHashCode());
+				key = Tuple.Create(key, parameterType);
 			}
-			CommonUtility.Hash(ref numHash, flags.GetHashCode());
-			// The key is a 32-bit hash folded from each input in turn. The order matters: the same
-			// parameter types in a different order give a different key.
-			int nKey = (int)CommonUtility.Avalanche(numHash);
 
-			// Cache keys are hashes of the type, parameter types and flags, not the values
-			// themselves, so two different lookups that hash to the same key share one entry. A
-			// miss is stored as null too, so a constructor that is not found is never looked up
+			// A miss is stored as null too, so a constructor that is not found is never looked up
 			// again for that key.
-			return _cachedConstructorInfoDictionary.AddOrUpdate(nKey, (key_) => type.GetConstructor(flags, null, parameterTypes, null), (key_, value_) => value_);
+			// GetConstructor takes no null type, so with a null argument the constructors are matched
+			// one by one, like methods.
+			return _cachedConstructorInfoDictionary.AddOrUpdate(key, (key_) => parameterTypes.Contains(null)
+				? type.GetConstructors(flags).FirstOrDefault(constructor_ => constructor_.GetParameters().Length == parameterTypes.Length && constructor_.GetParameters().Select((parameter_, i_) => IsAssignable(parameter_.ParameterType, parameterTypes[i_])).All(isMatch_ => isMatch_))
+				: type.GetConstructor(flags, null, parameterTypes, null), (key_, value_) => value_);
 		}
 
 		// リフレクション時に使用したXXXInfo(MethodInfo, PropertyInfo, FieldInfoなど)をキャッシュに保存し、返す
 		private static TMemberInfo GetCachedMemberInfo<TMemberInfo>(Type type, string propertyName, BindingFlags flags, Func<Type, TMemberInfo> getMemberInfoFunction)
 			where TMemberInfo : MemberInfo
 		{
-			// ハッシュ値を求める
-			uint numHash = 0x00;
-			CommonUtility.Hash(ref numHash, type.GetHashCode());
-			CommonUtility.Hash(ref numHash, propertyName);
-			CommonUtility.Hash(ref numHash, flags.GetHashCode());
-			int nKey = (int)CommonUtility.Avalanche(numHash);
+			// キーを求める
+			var key = Tuple.Create(type, propertyName, flags);
 
 			// Member infos are kept in one inner dictionary per requested info type, so a
 			// FieldInfo and a PropertyInfo with the same name, type and flags get separate
 			// entries.
-			var memberDictionary = _cachedMemberInfoDictionary.AddOrUpdate(typeof(TMemberInfo), (key_) => new ConcurrentDictionary<int, object>(), (key_, value_) => value_);
+			var memberDictionary = _cachedMemberInfoDictionary.AddOrUpdate(typeof(TMemberInfo), (key_) => new ConcurrentDictionary<object, object>(), (key_, value_) => value_);
 			// The cast succeeds because every entry in this inner dictionary was produced by a
 			// function returning TMemberInfo. A null result (member not found) is cached as well.
-			return (TMemberInfo)memberDictionary.AddOrUpdate(nKey, (key_) => GetMemberInfo(type, getMemberInfoFunction), (key_, value_) => value_);
+			return (TMemberInfo)memberDictionary.AddOrUpdate(key, (key_) => GetMemberInfo(type, getMemberInfoFunction), (key_, value_) => value_);
 		}
 
 		// リフレクション時に使用したXXXInfo(MethodInfo, PropertyInfo, FieldInfoなど)を返す
@@ -1101,26 +1095,22 @@ namespace SYRIVO.Helper.Reflection
 		// リフレクション時に使用したMethodInfoをキャッシュに保存し、返す
 		private static MethodInfo GetCachedMethodInfo(Type type, string methodName, Type[] genericTypeArguments, Type[] parameterTypes, BindingFlags flags)
 		{
-			// ハッシュ値を求める
-			uint numHash = 0x00;
-			CommonUtility.Hash(ref numHash, type.GetHashCode());
-			CommonUtility.Hash(ref numHash, methodName);
+			// キーを求める (the inputs themselves, as for constructors)
+			object key = Tuple.Create(type, methodName, flags, genericTypeArguments.Length);
 			foreach (var genericTypeArgument in genericTypeArguments)
 			{
-				CommonUtility.Hash(ref numHash, genericTypeArgument.GetHashCode());
+				key = Tuple.Create(key, genericTypeArgument);
 			}
 			foreach (var parameterType in parameterTypes)
 			{
-				CommonUtility.Hash(ref numHash, parameterType.GetHashCode());
+				key = Tuple.Create(key, parameterType);
 			}
-			CommonUtility.Hash(ref numHash, flags.GetHashCode());
-			int nKey = (int)CommonUtility.Avalanche(numHash);
 
 			// The first result is kept for good, including null when no method matches.
 			// AddOrUpdate may run the factory more than once under contention, but only one result
 			// is stored.
 			return _cachedMethodInfoDictionary.AddOrUpdate(
-				nKey,
+				key,
 				(key_) => GetMethodInfo(type, methodName, genericTypeArguments, parameterTypes, flags),
 				(key_, value_) => value_);
 		}
@@ -1136,11 +1126,18 @@ namespace SYRIVO.Helper.Reflection
 				var methodInfoToCheck = methodInfo;
 				// A generic definition is only closed when type arguments were given.
 				// MakeGenericMethod throws ArgumentException if the count or the constraints do
-				// not fit, and that exception is not caught here.
+				// not fit; such an overload is skipped.
 				if (methodInfoToCheck.IsGenericMethodDefinition && genericTypeArguments.Any())
 				{
 					// ジェネリックメソッドは構築しないと利用できない
-					methodInfoToCheck = methodInfoToCheck.MakeGenericMethod(genericTypeArguments);
+					try
+					{
+						methodInfoToCheck = methodInfoToCheck.MakeGenericMethod(genericTypeArguments);
+					}
+					catch (ArgumentException)
+					{
+						continue;
+					}
 				}
 
 				var parameters = methodInfoToCheck.GetParameters();
@@ -1155,7 +1152,7 @@ namespace SYRIVO.Helper.Reflection
 						// For example, an argument of runtime type string matches a parameter
 						// declared as object or string, but an int argument does not match a long
 						// parameter.
-						if (!parameters[i].ParameterType.IsAssignableFrom(parameterTypes[i]))
+						if (!IsAssignable(parameters[i].ParameterType, parameterTypes[i]))
 						{
 							isMatch = false;
 							break;
@@ -1170,6 +1167,12 @@ namespace SYRIVO.Helper.Reflection
 			}
 
 			return null;
+		}
+
+		// パラメーターの型に引数の型を渡せるか判定する (null: a null argument, which fits a reference type or Nullable<T>)
+		private static bool IsAssignable(Type parameterType, Type argumentType)
+		{
+			return argumentType == null ? !parameterType.IsValueType || Nullable.GetUnderlyingType(parameterType) != null : parameterType.IsAssignableFrom(argumentType);
 		}
 		#endregion
 	}
