@@ -31,6 +31,7 @@ namespace SYRIVO.Tests.Helper
             Assert.Null(EnumUtility.ConvertToEnum<Farbe>(""));
             Assert.Equal("r", EnumUtility.ConvertToEnumString(Farbe.Rot));
             Assert.Equal("3", EnumUtility.ConvertToEnumString(Farbe.Blau));
+            Assert.Equal("4", EnumUtility.ConvertToEnumString((Farbe)4));
 
             var error = Assert.Throws<ArgumentException>(() => EnumUtility.ConvertToEnum<Farbe>("Lila"));
             Assert.Contains("Lila", error.Message);

@@ -56,9 +56,9 @@ namespace SYRIVO.Helper.Diagnostics
             string fileName = string.Empty;
 
             if (tempListener.Writer != null) {
-              // This assumes the writer is a StreamWriter over a FileStream. Any other writer
-              // throws here, and the catch ends the whole pass.
-              fileName = ((FileStream)((StreamWriter)tempListener.Writer).BaseStream).Name;
+              // Only a StreamWriter over a FileStream has a file name; any other writer (e.g. the
+              // console) keeps the empty name and its listener is left as it is.
+              fileName = ((tempListener.Writer as StreamWriter)?.BaseStream as FileStream)?.Name ?? string.Empty;
             }
 
             int idx = fileName.ToUpper().IndexOf("%TEMP%");
@@ -73,8 +73,11 @@ namespace SYRIVO.Helper.Diagnostics
         // Replacement waits until the loop ends because changing Trace.Listeners during the
         // foreach would break its enumeration.
         foreach (var listener in expandedListeners) {
+          // The old listener is closed after the swap, so its file is released.
+          var oldListener = Trace.Listeners[listener.Name];
           Trace.Listeners.Remove(listener.Name);
           Trace.Listeners.Add(listener);
+          oldListener.Close();
         }
       } catch {
         // do not use Trace.Listeners in catch

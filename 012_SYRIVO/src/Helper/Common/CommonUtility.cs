@@ -135,8 +135,8 @@ namespace SYRIVO.Helper.Common {
                     bin.Serialize(stream, objectToSerialize);
                     return stream.ToArray();
                 }
-                catch (SerializationException) {
-                    return null;
+                catch (SerializationException exception) {
+                    throw new ArgumentException(exception.Message, "objectToSerialize", exception);
                 }
             }
         }

@@ -108,9 +108,10 @@ namespace SYRIVO.Helper.Common {
 			CheckEnumType(enumType);
 
 			var name = value.ToString();
-			var enumMemberAttribute = (EnumMemberAttribute)enumType.GetField(name).GetCustomAttributes(typeof(EnumMemberAttribute), true).SingleOrDefault();
+			// A combined or undefined value has no field of its name and is written as its number, in any underlying type.
+			var enumMemberAttribute = (EnumMemberAttribute)enumType.GetField(name)?.GetCustomAttributes(typeof(EnumMemberAttribute), true).SingleOrDefault();
 			if(enumMemberAttribute == null || String.IsNullOrEmpty(enumMemberAttribute.Value)) {
-				return ((int)(object)value).ToString(CultureInfo.InvariantCulture);
+				return Convert.ToString(Convert.ChangeType(value, Enum.GetUnderlyingType(enumType), CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 			}
 
 			return enumMemberAttribute.Value;

@@ -55,8 +55,9 @@ namespace SYRIVO.Helper.Diagnostics
                     {
                         var traceListener = item as TextWriterTraceListener;
                         var fileName = string.Empty;
+                        // A listener not writing to a file (e.g. the console) keeps an empty name and is left as it is.
                         if (traceListener.Writer != null)
-                            fileName = ((FileStream)((StreamWriter)traceListener.Writer).BaseStream).Name;
+                            fileName = ((traceListener.Writer as StreamWriter)?.BaseStream as FileStream)?.Name ?? string.Empty;
                         int tempbegin = fileName.ToUpper().IndexOf("%TEMP%");
                         // Greater than zero, not >= 0: the opened name is a full path, so the
                         // token never sits at the start. The 6 skipped characters are the length
@@ -72,10 +73,12 @@ namespace SYRIVO.Helper.Diagnostics
                 }
                 foreach (var item in listenersToBeAdded)
                 {
-                    // Removing by name swaps out the old listener; the new one keeps the same name
-                    // and filter.
+                    // Removing by name swaps out the old listener, which is closed to release its
+                    // file; the new one keeps the same name and filter.
+                    var oldListener = Trace.Listeners[item.Name];
                     Trace.Listeners.Remove(item.Name);
                     Trace.Listeners.Add(item);
+                    oldListener.Close();
                 }
             }
             catch
