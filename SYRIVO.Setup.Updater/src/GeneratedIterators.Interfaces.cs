@@ -1,5 +1,6 @@
-// The iterator types and protection flags that the generated hidden-string code (IL-*_Resolved.cs)
-// is written against. The strings stay hidden: there is no resource for them here and no decoder.
+// The iterator types and protection flags that the generated hidden-string code (GeneratedIterators.cs,
+// IntegrityChecker.cs, ResourceStrings.cs) is written against. The strings stay hidden: there is no
+// resource for them here and no decoder.
 using System;
 
 internal abstract class SequenceBase<T>
