@@ -21,7 +21,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
       /// </summary>
       ConnectionDialupPause,
 
-      // The views (010) read the values above under these names. Aliases stay last, so the
+      // The views read the values above under these names. Aliases stay last, so the
       // members above keep their numbers.
       Start = Started,
       Status = Started,

@@ -87,7 +87,7 @@ namespace SYRIVO.Tests.Downloads
         }
 
         /// <summary>
-        /// The calls the download manager program (011) makes: add and start, suspend, continue, stop.
+        /// The calls the download manager program makes: add and start, suspend, continue, stop.
         /// </summary>
         [Fact]
         public void ManagerProgram_AddSuspendContinueStop()

@@ -9,7 +9,7 @@ using Xunit;
 namespace SYRIVO.Tests.Msi
 {
     /// <summary>
-    /// 007 on the Windows Installer stand-in. Each test gets its own store folder (SYRIVO_MSI_STORE);
+    /// SYRIVO.Setup.Helper.Msi on the Windows Installer stand-in. Each test gets its own store folder (SYRIVO_MSI_STORE);
     /// the variable is process-wide, so every test class that sets it belongs to this collection.
     /// </summary>
     [Collection(MsiStoreCollection.Name)]

@@ -5,8 +5,8 @@ using Xunit;
 namespace SYRIVO.Tests.UI
 {
     /// <summary>
-    /// The notifier's progress text for the states the controller (009) sets, read by the builder
-    /// (010) under the other version's names (UpdateStatusType aliases).
+    /// The notifier's progress text for the states the controller sets, read by the builder
+    /// under the other version's names (UpdateStatusType aliases).
     /// </summary>
     public class ProgressMessageBuilderTests
     {
