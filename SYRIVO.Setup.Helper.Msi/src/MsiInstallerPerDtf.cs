@@ -81,8 +81,7 @@ namespace SYRIVO.Setup.Helper.Msi
                 )
             {
                 // Runs lazily, once per item enumerated.
-                Guid guid = new Guid(patch.PatchCode);
-                yield return guid;
+                yield return new Guid(patch.PatchCode);
             }
 
             yield break;
