@@ -120,14 +120,14 @@ namespace DownloadManager.ViewModel
 
         void addDownload(object sender)
         {
-            var s = ServiceLocator.Resolve<IDialogService>();
+            var dialogService = ServiceLocator.Resolve<IDialogService>();
             // The model is registered with the manager only when the dialog is closed with OK; a
             // cancelled dialog adds no download.
             SYRIVO.Setup.Updater.TrayApp.DownloadFile downloadFile = new SYRIVO.Setup.Updater.TrayApp.DownloadFile();
             DownloadFile viewModelDownloadFile = new DownloadFile(downloadFile);
 
 
-            if (s.ShowDialog<DownloadFileView>(this, viewModelDownloadFile) != true)
+            if (dialogService.ShowDialog<DownloadFileView>(this, viewModelDownloadFile) != true)
             {
                 return;
             }
