@@ -97,17 +97,17 @@ namespace DownloadManager.ViewModel
             return _modelDownloadFile.Equals(downloadFile);
         }
 
-        void stopDownload(object sender)
+        void stopDownload(object parameter)
         {
             PatchDownloadManager.Instance.CancelDownload(_modelDownloadFile);
         }
 
-        void suspendDownload(object sender)
+        void suspendDownload(object parameter)
         {
             PatchDownloadManager.Instance.SuspendDownload(_modelDownloadFile);
         }
 
-        void continueDownload(object sender)
+        void continueDownload(object parameter)
         {
             PatchDownloadManager.Instance.ResumeDownload(_modelDownloadFile);
         }

@@ -118,7 +118,7 @@ namespace DownloadManager.ViewModel
             }
         }
 
-        void addDownload(object sender)
+        void addDownload(object parameter)
         {
             var dialogService = ServiceLocator.Resolve<IDialogService>();
             // The model is registered with the manager only when the dialog is closed with OK; a
@@ -141,7 +141,7 @@ namespace DownloadManager.ViewModel
             PatchDownloadManager.Instance.Start();
         }
 
-        void refreshDownloads(object sender)
+        void refreshDownloads(object parameter)
         {
             // Clearing first lets the FileAdded events raised while restoring rebuild the list
             // without duplicate rows.
