@@ -118,16 +118,16 @@ namespace DownloadManager.ViewModel
             }
         }
 
-        void addDownload(object sender)
+        void addDownload(object parameter)
         {
-            var s = ServiceLocator.Resolve<IDialogService>();
+            var dialogService = ServiceLocator.Resolve<IDialogService>();
             // The model is registered with the manager only when the dialog is closed with OK; a
             // cancelled dialog adds no download.
             SYRIVO.Setup.Updater.TrayApp.DownloadFile downloadFile = new SYRIVO.Setup.Updater.TrayApp.DownloadFile();
             DownloadFile viewModelDownloadFile = new DownloadFile(downloadFile);
 
 
-            if (s.ShowDialog<DownloadFileView>(this, viewModelDownloadFile) != true)
+            if (dialogService.ShowDialog<DownloadFileView>(this, viewModelDownloadFile) != true)
             {
                 return;
             }
@@ -141,7 +141,7 @@ namespace DownloadManager.ViewModel
             PatchDownloadManager.Instance.Start();
         }
 
-        void refreshDownloads(object sender)
+        void refreshDownloads(object parameter)
         {
             // Clearing first lets the FileAdded events raised while restoring rebuild the list
             // without duplicate rows.
