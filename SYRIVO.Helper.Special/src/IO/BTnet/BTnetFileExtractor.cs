@@ -23,7 +23,7 @@ namespace SYRIVO.Helper.IO.BTnet
 		public static string ExtractXml(BTnetFile btnetFile)
 		{
 			ZipFile zipFile = new ZipFile();
-			System.Runtime.Serialization.DataContractSerializer inS = new System.Runtime.Serialization.DataContractSerializer(
+			System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(
 				typeof(Dictionary<string, string>));
 
 			string retXml = string.Empty;
@@ -31,7 +31,7 @@ namespace SYRIVO.Helper.IO.BTnet
 			using (MemoryStream memStream = new MemoryStream(btnetFile.Data))
 			{
 				GZipInputStream gzStream = new GZipInputStream(memStream);
-				object oDict = inS.ReadObject(gzStream);
+				object oDict = serializer.ReadObject(gzStream);
 				Dictionary<string, string> dict = (Dictionary<string, string>)oDict;
 
 				// The payload is read from the "dataObject" key. If its first character is not
