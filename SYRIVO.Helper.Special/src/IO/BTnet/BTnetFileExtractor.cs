@@ -31,8 +31,7 @@ namespace SYRIVO.Helper.IO.BTnet
 			using (MemoryStream memStream = new MemoryStream(btnetFile.Data))
 			{
 				GZipInputStream gzStream = new GZipInputStream(memStream);
-				object oDict = serializer.ReadObject(gzStream);
-				Dictionary<string, string> dict = (Dictionary<string, string>)oDict;
+				Dictionary<string, string> dict = (Dictionary<string, string>)serializer.ReadObject(gzStream);
 
 				// The payload is read from the "dataObject" key. If its first character is not
 				// '<', the first three characters are dropped. An empty value throws here, and a
