@@ -12,7 +12,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
     {
         private ViewController _viewController;
         private readonly RelayCommand<Window> _okCommand;
-        private ObservableCollection<ErrorContactViewModel> _errorContacts1;
+        private ObservableCollection<ErrorContactViewModel> _errorContacts;
 
         public ErrorContactsViewModel(ViewController viewController)
         {
@@ -21,13 +21,13 @@ namespace SYRIVO.Setup.Updater.TrayApp
             _okCommand = new RelayCommand<Window>(window=>okPressed(window), (window) => true);
             // Each entry is one row of up to three location and number pairs; the last row has
             // two, so its third pair stays null.
-            _errorContacts1 = new ObservableCollection<ErrorContactViewModel>();
-            ErrorContacts1.Add(new ErrorContactViewModel { Standort1 = "Berlin", Telefonnummer1 = "0000 555–001", Standort2 = "Hamburg", Telefonnummer2 = "0000 555–002", Standort3 = "Münster", Telefonnummer3 = "0000 555–003" });
-            ErrorContacts1.Add(new ErrorContactViewModel { Standort1 = "Dortmund", Telefonnummer1 = "0000 555–004", Standort2 = "Hannover", Telefonnummer2 = "0000 555–005", Standort3= "Nürnberg", Telefonnummer3 = "0000 555–006" });
-            ErrorContacts1.Add(new ErrorContactViewModel { Standort1 = "Dresden", Telefonnummer1 = "0000 555–007", Standort2 = "Köln", Telefonnummer2 = "0000 555–008", Standort3 = "Regensburg", Telefonnummer3 = "0000 555–009" });
-            ErrorContacts1.Add(new ErrorContactViewModel { Standort1 = "Düsseldorf", Telefonnummer1 = "0000 555–010", Standort2 = "Leipzig", Telefonnummer2 = "0000 555–011", Standort3 = "Schwerin", Telefonnummer3 = "0000 555–012" });
-            ErrorContacts1.Add(new ErrorContactViewModel { Standort1 = "Erfurt", Telefonnummer1 = "0000 555–013", Standort2 = "Mannheim", Telefonnummer2 = "0000 555–014", Standort3 = "Stuttgart", Telefonnummer3 = "0000 555–015" });
-            ErrorContacts1.Add(new ErrorContactViewModel { Standort1 = "Frankfurt", Telefonnummer1 = "0000 555–016", Standort2 = "München", Telefonnummer2 = "0000 555–017" });
+            _errorContacts = new ObservableCollection<ErrorContactViewModel>();
+            ErrorContacts.Add(new ErrorContactViewModel { Standort1 = "Berlin", Telefonnummer1 = "0000 555–001", Standort2 = "Hamburg", Telefonnummer2 = "0000 555–002", Standort3 = "Münster", Telefonnummer3 = "0000 555–003" });
+            ErrorContacts.Add(new ErrorContactViewModel { Standort1 = "Dortmund", Telefonnummer1 = "0000 555–004", Standort2 = "Hannover", Telefonnummer2 = "0000 555–005", Standort3= "Nürnberg", Telefonnummer3 = "0000 555–006" });
+            ErrorContacts.Add(new ErrorContactViewModel { Standort1 = "Dresden", Telefonnummer1 = "0000 555–007", Standort2 = "Köln", Telefonnummer2 = "0000 555–008", Standort3 = "Regensburg", Telefonnummer3 = "0000 555–009" });
+            ErrorContacts.Add(new ErrorContactViewModel { Standort1 = "Düsseldorf", Telefonnummer1 = "0000 555–010", Standort2 = "Leipzig", Telefonnummer2 = "0000 555–011", Standort3 = "Schwerin", Telefonnummer3 = "0000 555–012" });
+            ErrorContacts.Add(new ErrorContactViewModel { Standort1 = "Erfurt", Telefonnummer1 = "0000 555–013", Standort2 = "Mannheim", Telefonnummer2 = "0000 555–014", Standort3 = "Stuttgart", Telefonnummer3 = "0000 555–015" });
+            ErrorContacts.Add(new ErrorContactViewModel { Standort1 = "Frankfurt", Telefonnummer1 = "0000 555–016", Standort2 = "München", Telefonnummer2 = "0000 555–017" });
         }
 
         public RelayCommand<Window> OkCommand
@@ -48,9 +48,9 @@ namespace SYRIVO.Setup.Updater.TrayApp
             senderWindow.Close();
         }
 
-        public ObservableCollection<ErrorContactViewModel> ErrorContacts1
+        public ObservableCollection<ErrorContactViewModel> ErrorContacts
         {
-            get { return _errorContacts1; }
+            get { return _errorContacts; }
         }
     }
 }
