@@ -20,11 +20,11 @@ namespace SYRIVO.Setup.Updater.TrayApp
         private ImagedCommandViewModel _checkCommand;
         private ViewController _viewController;
 
-        public NavigationControlViewModel(ViewController controller)
+        public NavigationControlViewModel(ViewController viewController)
         {
-            _viewController = controller;
-            _updateControlViewModel = new UpdateControlViewModel(controller);
-            _checkCommand = CommandFactory.Create(UpdateStatusType.Status, controller);
+            _viewController = viewController;
+            _updateControlViewModel = new UpdateControlViewModel(viewController);
+            _checkCommand = CommandFactory.Create(UpdateStatusType.Status, viewController);
             OnPropertyChanged("CheckCommand");
             _viewController.Controller.UpdateStatus.PropertyChanged += UpdateStatus_PropertyChanged;
         }
