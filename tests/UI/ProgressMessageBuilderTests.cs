@@ -6,7 +6,7 @@ namespace SYRIVO.Tests.UI
 {
     /// <summary>
     /// The notifier's progress text for the states the controller sets, read by the builder
-    /// under the other version's names (UpdateStatusType aliases).
+    /// under the UpdateStatusType aliases.
     /// </summary>
     public class ProgressMessageBuilderTests
     {
