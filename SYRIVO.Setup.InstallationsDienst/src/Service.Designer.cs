@@ -20,7 +20,7 @@ namespace SYRIVO.Setup.InstallationsDienst
             base.Dispose(disposing);
         }
 
-        #region Vom Komponentenzhlungsentwurf generierter Code
+        #region Vom Komponenten-Designer generierter Code
 
         /// <summary> 
         /// Erforderliche Methode für die Designerunterstützung. 
