@@ -108,19 +108,19 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
             Trace.TraceInformation("newMailArrived:{0}", e.NewContent);
 
             var mailCommand = (MailCommand)e.NewContent.Obj;
-            ProcessMailBox PMBfilesize = new ProcessMailBox(e.NewContent.ReplyMailBoxName, e.NewContent.ReplyFileName, 65535);
+            ProcessMailBox replyMailBox = new ProcessMailBox(e.NewContent.ReplyMailBoxName, e.NewContent.ReplyFileName, 65535);
             switch (mailCommand.Command)
             {
                 case MailCommands.ServiceInstance:
-                    PMBfilesize.TryWriteContent(new MailObject(new MailCommand(MailCommands.KillService, null), PMB.Name, PMB.FileName));
+                    replyMailBox.TryWriteContent(new MailObject(new MailCommand(MailCommands.KillService, null), PMB.Name, PMB.FileName));
                     break;
 
                 case MailCommands.GetIsBusyCommand:
-                    PMBfilesize.TryWriteContent(new MailObject(new MailCommand(MailCommands.AnswerCommand, (this.IsBusy ? Strings.MESSAGE_BUSY : Strings.MESSAGE_NOTBUSY)), PMB.Name, PMB.FileName));
+                    replyMailBox.TryWriteContent(new MailObject(new MailCommand(MailCommands.AnswerCommand, (this.IsBusy ? Strings.MESSAGE_BUSY : Strings.MESSAGE_NOTBUSY)), PMB.Name, PMB.FileName));
                     break;
 
                 case MailCommands.InstFile:
-                    ManagerMailBox_NewMailArrived(mailCommand, PMBfilesize);
+                    ManagerMailBox_NewMailArrived(mailCommand, replyMailBox);
                     break;
 
             }
