@@ -120,7 +120,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
                     break;
 
                 case MailCommands.InstFile:
-                    ManagerMailBox_NewMailArrived(mailCommand, replyMailBox);
+                    InstallFromMail(mailCommand, replyMailBox);
                     break;
 
             }
@@ -154,7 +154,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
         /// </summary>
         /// <param name="mailCommand">the mail</param>
         /// <param name="pmb">the sharedmemory mail contact</param>
-        private void ManagerMailBox_NewMailArrived(MailCommand mailCommand, ProcessMailBox pmb)
+        private void InstallFromMail(MailCommand mailCommand, ProcessMailBox pmb)
         {
             var instObject = mailCommand.Message as IInstFile;
             MsiError instResult = MsiError.ERROR_INSTALL_FAILURE;
