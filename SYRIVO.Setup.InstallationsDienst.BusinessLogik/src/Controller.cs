@@ -153,8 +153,8 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
         /// nimmt die mail zur installation und startet die installation
         /// </summary>
         /// <param name="mailCommand">the mail</param>
-        /// <param name="pmb">the sharedmemory mail contact</param>
-        private void InstallFromMail(MailCommand mailCommand, ProcessMailBox pmb)
+        /// <param name="replyMailBox">the sharedmemory mail contact</param>
+        private void InstallFromMail(MailCommand mailCommand, ProcessMailBox replyMailBox)
         {
             var instObject = mailCommand.Message as IInstFile;
             MsiError instResult = MsiError.ERROR_INSTALL_FAILURE;
@@ -171,7 +171,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
             }
             finally
             {
-                pmb.TryWriteContent(new MailObject(new MailCommand(MailCommands.InstallResult, instResult), PMB.Name, PMB.FileName));
+                replyMailBox.TryWriteContent(new MailObject(new MailCommand(MailCommands.InstallResult, instResult), PMB.Name, PMB.FileName));
             }
         }
 
