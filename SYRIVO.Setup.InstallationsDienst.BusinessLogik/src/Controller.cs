@@ -208,10 +208,10 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
         /// </summary>
         private void SetStandardRights()
         {
-            var sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null)
+            var everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null)
                 .Translate(typeof(NTAccount)) as NTAccount;
 
-            var userName = sid.ToString();
+            var userName = everyone.ToString();
             try
             {
                 SetDirectoryRight(pathInstDirectory, userName);
