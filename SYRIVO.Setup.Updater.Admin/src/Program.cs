@@ -47,7 +47,7 @@ namespace SYRIVO.Setup.Updater.Admin
 
         static bool RepairBits()
         {
-            return SetServiceStartType("BITS", 3);
+            return SetServiceStartType("BITS", (int)ServiceStartMode.Manual);
         }
     
         static bool SetServiceStartType(string serviceName, int startType)
