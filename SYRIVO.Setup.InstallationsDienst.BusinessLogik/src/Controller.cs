@@ -108,19 +108,19 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
             Trace.TraceInformation("newMailArrived:{0}", e.NewContent);
 
             var mailCommand = (MailCommand)e.NewContent.Obj;
-            ProcessMailBox PMBfilesize = new ProcessMailBox(e.NewContent.ReplyMailBoxName, e.NewContent.ReplyFileName, 65535);
+            ProcessMailBox replyMailBox = new ProcessMailBox(e.NewContent.ReplyMailBoxName, e.NewContent.ReplyFileName, 65535);
             switch (mailCommand.Command)
             {
                 case MailCommands.ServiceInstance:
-                    PMBfilesize.TryWriteContent(new MailObject(new MailCommand(MailCommands.KillService, null), PMB.Name, PMB.FileName));
+                    replyMailBox.TryWriteContent(new MailObject(new MailCommand(MailCommands.KillService, null), PMB.Name, PMB.FileName));
                     break;
 
                 case MailCommands.GetIsBusyCommand:
-                    PMBfilesize.TryWriteContent(new MailObject(new MailCommand(MailCommands.AnswerCommand, (this.IsBusy ? Strings.MESSAGE_BUSY : Strings.MESSAGE_NOTBUSY)), PMB.Name, PMB.FileName));
+                    replyMailBox.TryWriteContent(new MailObject(new MailCommand(MailCommands.AnswerCommand, (this.IsBusy ? Strings.MESSAGE_BUSY : Strings.MESSAGE_NOTBUSY)), PMB.Name, PMB.FileName));
                     break;
 
                 case MailCommands.InstFile:
-                    ManagerMailBox_NewMailArrived(mailCommand, PMBfilesize);
+                    InstallFromMail(mailCommand, replyMailBox);
                     break;
 
             }
@@ -153,8 +153,8 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
         /// nimmt die mail zur installation und startet die installation
         /// </summary>
         /// <param name="mailCommand">the mail</param>
-        /// <param name="pmb">the sharedmemory mail contact</param>
-        private void ManagerMailBox_NewMailArrived(MailCommand mailCommand, ProcessMailBox pmb)
+        /// <param name="replyMailBox">the sharedmemory mail contact</param>
+        private void InstallFromMail(MailCommand mailCommand, ProcessMailBox replyMailBox)
         {
             var instObject = mailCommand.Message as IInstFile;
             MsiError instResult = MsiError.ERROR_INSTALL_FAILURE;
@@ -171,7 +171,7 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
             }
             finally
             {
-                pmb.TryWriteContent(new MailObject(new MailCommand(MailCommands.InstallResult, instResult), PMB.Name, PMB.FileName));
+                replyMailBox.TryWriteContent(new MailObject(new MailCommand(MailCommands.InstallResult, instResult), PMB.Name, PMB.FileName));
             }
         }
 
@@ -208,10 +208,10 @@ namespace SYRIVO.Setup.InstallationsDienst.BusinessLogik
         /// </summary>
         private void SetStandardRights()
         {
-            var sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null)
+            var everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null)
                 .Translate(typeof(NTAccount)) as NTAccount;
 
-            var userName = sid.ToString();
+            var userName = everyone.ToString();
             try
             {
                 SetDirectoryRight(pathInstDirectory, userName);
