@@ -28,14 +28,14 @@ namespace SYRIVO.Helper.Common.ComponentModel
             string name = CommonExtensions.FormatString("{0}.{1}", new object[] { fullName, memberInfo.Name });
             try
             {
-                string str3 = displayResource.GetString(name.Replace('.', '_'));
-                if (str3 == null)
+                string displayName = displayResource.GetString(name.Replace('.', '_'));
+                if (displayName == null)
                 {
                     // Second try drops the assembly-name prefix, so "Shop.Model.Order.Total" in
                     // assembly "Shop" becomes "Model_Order_Total".
-                    str3 = displayResource.GetString(name.Replace(declaringType.Assembly.GetName().Name + ".", string.Empty).Replace('.', '_'));
+                    displayName = displayResource.GetString(name.Replace(declaringType.Assembly.GetName().Name + ".", string.Empty).Replace('.', '_'));
                 }
-                return str3;
+                return displayName;
             }
             catch (MissingManifestResourceException)
             {
@@ -45,7 +45,7 @@ namespace SYRIVO.Helper.Common.ComponentModel
 
         private static string GetDisplayNameByDeclaration(MemberInfo memberInfo)
         {
-            string str2 = null;
+            string displayName = null;
             DisplayAttribute displayAttribute = GetDisplayAttribute(memberInfo);
             if (displayAttribute != null)
             {
@@ -53,11 +53,11 @@ namespace SYRIVO.Helper.Common.ComponentModel
                 {
                     // With a ResourceType, Name is read as a static property name on that type; if
                     // that lookup fails, the literal Name is used instead.
-                    ReflectionUtility.TryGetStaticPropertyValue<string>(displayAttribute.ResourceType, out str2, displayAttribute.Name);
+                    ReflectionUtility.TryGetStaticPropertyValue<string>(displayAttribute.ResourceType, out displayName, displayAttribute.Name);
                 }
-                str2 = str2 ?? displayAttribute.Name;
+                displayName = displayName ?? displayAttribute.Name;
             }
-            return (str2 ?? string.Empty);
+            return (displayName ?? string.Empty);
         }
 
         public static string GetDisplayName<T>(Expression<System.Func<T, object>> expression)
@@ -75,18 +75,18 @@ namespace SYRIVO.Helper.Common.ComponentModel
             {
                 throw new ArgumentNullException("memberInfo");
             }
-            string displayNameByDeclaration = GetDisplayNameByDeclaration(memberInfo);
+            string displayName = GetDisplayNameByDeclaration(memberInfo);
             // Order is declaration, then resource convention, then member name; an empty string
             // counts as missing at each step.
-            if (string.IsNullOrEmpty(displayNameByDeclaration))
+            if (string.IsNullOrEmpty(displayName))
             {
-                displayNameByDeclaration = GetDisplayNameByConvention(memberInfo);
+                displayName = GetDisplayNameByConvention(memberInfo);
             }
-            if (string.IsNullOrEmpty(displayNameByDeclaration))
+            if (string.IsNullOrEmpty(displayName))
             {
-                displayNameByDeclaration = memberInfo.Name;
+                displayName = memberInfo.Name;
             }
-            return displayNameByDeclaration;
+            return displayName;
         }
 
         public static ResourceManager GetDisplayResource<T>() => 
