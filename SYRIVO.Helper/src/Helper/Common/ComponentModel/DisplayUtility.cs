@@ -25,7 +25,7 @@ namespace SYRIVO.Helper.Common.ComponentModel
             Type declaringType = memberInfo.DeclaringType;
             string fullName = declaringType.FullName;
             ResourceManager displayResource = GetDisplayResource(declaringType.Assembly);
-            string name = CommonExtensions.FormatString("{0}.{1}", new object[] { fullName, memberInfo.Name });
+            string name = "{0}.{1}".FormatString(fullName, memberInfo.Name);
             try
             {
                 string displayName = displayResource.GetString(name.Replace('.', '_'));
@@ -100,7 +100,7 @@ namespace SYRIVO.Helper.Common.ComponentModel
             }
             // The update delegate returns the cached manager, so each assembly keeps the first
             // ResourceManager created for it.
-            return _resourceManagerDictionary.AddOrUpdate(assembly, assembly_ => new ResourceManager(CommonExtensions.FormatString("{0}.DisplayNames", new object[] { assembly_.GetName().Name }), assembly_), (assembly_, resourceManager_) => resourceManager_);
+            return _resourceManagerDictionary.AddOrUpdate(assembly, assembly_ => new ResourceManager("{0}.DisplayNames".FormatString(assembly_.GetName().Name), assembly_), (assembly_, resourceManager_) => resourceManager_);
         }
     }
 }
