@@ -105,7 +105,7 @@ namespace SYRIVO.Helper.Reflection
 		{
 			instance = null;
 
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// With no arguments this looks for the parameterless constructor, including a
 			// non-public one.
 			var constructorInfo = GetCachedConstructorInfo(type, parameterTypes, _allInstance);
@@ -499,7 +499,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvoke<TResult>(object instance, out TResult result, string methodName, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// No type arguments are passed, so a generic method definition is never closed here.
 			// Parameters that use its type parameters do not accept ordinary argument types, so
 			// such a method is normally skipped.
@@ -569,7 +569,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeStatic<TResult>(Type type, out TResult result, string methodName, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// Only static methods declared on this exact type are searched. Unlike fields and
 			// properties, base types are not walked.
 			var methodInfo = GetCachedMethodInfo(type, methodName, new Type[0], parameterTypes, _allStatic);
@@ -664,7 +664,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeGeneric<TResult>(object instance, out TResult result, string methodName, Type genericArgumentType, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// Only the given type argument is applied. A method that takes two type parameters
 			// is skipped.
 			var methodInfo = GetCachedMethodInfo(instance.GetType(), methodName, new[] { genericArgumentType }, parameterTypes, _allInstance);
@@ -709,7 +709,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeGeneric<TResult>(object instance, out TResult result, string methodName, Type genericArgumentType1, Type genericArgumentType2, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// Two type arguments: a generic method of the same name that takes one type
 			// parameter is skipped.
 			var methodInfo = GetCachedMethodInfo(instance.GetType(), methodName, new[] { genericArgumentType1, genericArgumentType2 }, parameterTypes, _allInstance);
@@ -804,7 +804,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeGenericStatic<TResult>(Type type, out TResult result, string methodName, Type genericArgumentType, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			var methodInfo = GetCachedMethodInfo(type, methodName, new[] { genericArgumentType }, parameterTypes, _allStatic);
 
 			result = default(TResult);
@@ -847,7 +847,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeGenericStatic<TResult>(Type type, out TResult result, string methodName, Type genericArgumentType1, Type genericArgumentType2, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			var methodInfo = GetCachedMethodInfo(type, methodName, new[] { genericArgumentType1, genericArgumentType2 }, parameterTypes, _allStatic);
 
 			result = default(TResult);
@@ -927,7 +927,7 @@ namespace SYRIVO.Helper.Reflection
 		#endregion
 		#region "\x304A"
 		// 内部関数
-		private static Type[] GerParameterTypes(object[] parameters = null)
+		private static Type[] GetParameterTypes(object[] parameters = null)
 		{
 			// A null array is treated as no arguments, which selects the parameterless overload or
 			// constructor.
