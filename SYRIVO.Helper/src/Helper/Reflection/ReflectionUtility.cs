@@ -1082,10 +1082,10 @@ namespace SYRIVO.Helper.Reflection
 			for (var typeToCheck = type; typeToCheck != null; typeToCheck = typeToCheck.BaseType)
 			{
 				// 要素の型情報からメンバーのクラス情報を取得し、見つかったら返す
-				var getMemberInfo = getMemberInfoFunction.Invoke(typeToCheck);
-				if (getMemberInfo != null)
+				var memberInfo = getMemberInfoFunction.Invoke(typeToCheck);
+				if (memberInfo != null)
 				{
-					return getMemberInfo;
+					return memberInfo;
 				}
 			}
 
