@@ -8,7 +8,7 @@ namespace SYRIVO.Helper.Reflection
 {
 	public static class ReflectionUtility
 	{
-		#region "\x304A"
+		#region
 		// 変数
 		private static readonly ConcurrentDictionary<object, ConstructorInfo> _cachedConstructorInfoDictionary = new ConcurrentDictionary<object, ConstructorInfo>();
 		private static readonly ConcurrentDictionary<object, MethodInfo> _cachedMethodInfoDictionary = new ConcurrentDictionary<object, MethodInfo>();
@@ -16,7 +16,7 @@ namespace SYRIVO.Helper.Reflection
 		private const BindingFlags _allStatic = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
 		private const BindingFlags _allInstance = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 		#endregion
-		#region "\x304A"
+		#region
 		// インスタンスオブジェクトの作成を行う
 
 		/// <summary>
@@ -120,7 +120,7 @@ namespace SYRIVO.Helper.Reflection
 			return (instance != null);
 		}
 		#endregion
-		#region "\x304A"
+		#region
 		// フィールドの値取得および書き込みに関する処理
 
 		/// <summary>
@@ -266,7 +266,7 @@ namespace SYRIVO.Helper.Reflection
 			fieldInfo.SetValue(instance, newValue);
 		}
 		#endregion
-		#region "\x304A"
+		#region
 		// プロパティの値取得、書き込みに関する処理
 
 		/// <summary>
@@ -446,7 +446,7 @@ namespace SYRIVO.Helper.Reflection
 			return GetCachedMemberInfo(type, propertyName, _allInstance, (typeToCheck_) => typeToCheck_.GetProperty(propertyName, _allInstance)) != null;
 		}
 		#endregion
-		#region "\x304A"
+		#region
 		// メソッドの呼び出しに関する処理
 
 		/// <summary>
@@ -925,7 +925,7 @@ namespace SYRIVO.Helper.Reflection
 			return typeof(T).GetMember(GetPropertyName(expression), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Single();
 		}
 		#endregion
-		#region "\x304A"
+		#region
 		// 内部関数
 		private static Type[] GetParameterTypes(object[] parameters = null)
 		{
