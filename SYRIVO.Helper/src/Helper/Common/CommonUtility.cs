@@ -63,10 +63,10 @@ namespace SYRIVO.Helper.Common {
 				matching += item;
 			}
 
-			var finda = ipAddresses.Where(ipAddress_ => ipAddress_.StartsWith(matching, StringComparison.OrdinalIgnoreCase)).ToList();
+			var foundIpAddresses = ipAddresses.Where(ipAddress_ => ipAddress_.StartsWith(matching, StringComparison.OrdinalIgnoreCase)).ToList();
 
-			if (!string.IsNullOrEmpty(matching) && finda.Count == 1) {
-				return finda.Single();
+			if (!string.IsNullOrEmpty(matching) && foundIpAddresses.Count == 1) {
+				return foundIpAddresses.Single();
 			}
 
 			return string.Empty;
