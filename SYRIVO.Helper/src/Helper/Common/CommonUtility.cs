@@ -114,9 +114,9 @@ namespace SYRIVO.Helper.Common {
             var hashBytes = hashProvider.ComputeHash(CommonUtility.ObjectToByteArray(parameters[0]));
 
             for (int i = 1; i < parameters.Length; i++) {
-                var provider = hashProvider.ComputeHash(ObjectToByteArray(parameters[i]));
+                var parameterHashBytes = hashProvider.ComputeHash(ObjectToByteArray(parameters[i]));
                 for (int j = 0; j < hashBytes.Length; j++) {
-                    hashBytes[j] ^= provider[j];
+                    hashBytes[j] ^= parameterHashBytes[j];
                 }
             }
 
