@@ -121,7 +121,7 @@ namespace SYRIVO.Helper.Diagnostics
 
             // LastOrDefault takes the bottom of the stack, which is the outermost operation.
             var masterActivityId = Trace.CorrelationManager.LogicalOperationStack.Cast<Guid>().LastOrDefault();
-            int masterActivityCounter;
+            int operationId;
             ConcurrentStack<Guid> activityIds;
             var activityStackMap = GetActivityStackMap<TClass>();
             // No operation is active, so this begins a new master. The master Guid is stored first
@@ -130,16 +130,16 @@ namespace SYRIVO.Helper.Diagnostics
             {
                 masterActivityId = Guid.NewGuid();
 
-                masterActivityCounter = GetOperationId(masterActivityId);
+                operationId = GetOperationId(masterActivityId);
                 // Example: "Import" with id 12345 becomes "### Import; Id: 12345 ###".
-                message = "### {0}; Id: {1} ###".FormatString(message, masterActivityCounter);
+                message = "### {0}; Id: {1} ###".FormatString(message, operationId);
 
                 activityIds = new ConcurrentStack<Guid>(new []{masterActivityId});
                 activityStackMap[masterActivityId] = activityIds;
             }
             else
             {
-                masterActivityCounter = GetOperationId(masterActivityId);
+                operationId = GetOperationId(masterActivityId);
                 // A nested start reuses this type's stack for the master, creating an empty one
                 // when missing.
                 activityIds = activityStackMap.AddOrUpdate(masterActivityId,
@@ -153,13 +153,13 @@ namespace SYRIVO.Helper.Diagnostics
     
             // A transfer is written only when nested, linking the outer activity to the new one.
             if (Trace.CorrelationManager.LogicalOperationStack.Count > 0)
-                _logger.TraceTransfer(masterActivityCounter, string.Empty, localActivityId);
+                _logger.TraceTransfer(operationId, string.Empty, localActivityId);
 
             Trace.CorrelationManager.ActivityId = localActivityId;
             Trace.CorrelationManager.StartLogicalOperation(localActivityId);
             // The event id is a hash of the master Guid, so every event within one master shares
             // it.
-            _logger.TraceEvent(TraceEventType.Start, masterActivityCounter, message);
+            _logger.TraceEvent(TraceEventType.Start, operationId, message);
             _logger.Flush();
         }
 
