@@ -131,7 +131,7 @@ namespace SYRIVO.Helper.Common {
 			var enumType = typeof(TEnum);
 			CheckEnumType(enumType);
 
-			var keyValueList = (List<KeyValuePair<TEnum, string>>)(object)_localizedValuesDictionary.AddOrUpdate(enumType, new Func<Type, IList>(type_ => AddLocalizedValues<TEnum>(type_)), new Func<Type, IList, IList>((type_, list_) => list_));
+			var keyValueList = (List<KeyValuePair<TEnum, string>>)_localizedValuesDictionary.AddOrUpdate(enumType, type_ => AddLocalizedValues<TEnum>(type_), (type_, list_) => list_);
 
 			if(except != null) {
 				keyValueList = keyValueList.Where(element_ => !except.Contains(element_.Key)).ToList();
