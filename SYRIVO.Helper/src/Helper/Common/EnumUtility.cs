@@ -85,10 +85,10 @@ namespace SYRIVO.Helper.Common {
 		public static bool TryConvertToEnumOrDefault<TEnum>(out TEnum result, string value) where TEnum : struct {
 			result = default(TEnum);
 
-			TEnum? value_;
-			if(TryConvertToEnum<TEnum>(out value_, value)) {
-				if(value_.HasValue) {
-					result = value_.Value;
+			TEnum? nullableResult;
+			if(TryConvertToEnum<TEnum>(out nullableResult, value)) {
+				if(nullableResult.HasValue) {
+					result = nullableResult.Value;
 				}
 
 				return true;
