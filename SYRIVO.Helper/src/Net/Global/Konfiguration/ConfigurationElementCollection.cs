@@ -72,7 +72,7 @@ namespace SYRIVO.Net.Global.Konfiguration
 
     object System.Collections.IEnumerator.Current
     {
-      get { return (object)Enumerator.Current; }
+      get { return Enumerator.Current; }
     }
 
     #region wrapper auf einen von GetEnumerator geholten Enumerator
