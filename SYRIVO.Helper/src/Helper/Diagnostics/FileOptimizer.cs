@@ -25,17 +25,17 @@ namespace SYRIVO.Helper.Diagnostics
         public static string ReplacePercent(string fileName, string percent, Func<string> action)
         {
             string subfileName = fileName;
-            int tempbegin = fileName.ToUpper().IndexOf(percent);
+            int idx = fileName.ToUpper().IndexOf(percent);
             // The token match ignores case, since the name is upper-cased, but the token itself
             // must be given in upper case. Names of 8 characters or fewer are returned unchanged.
-            if (tempbegin >= 0 && fileName.Length > 8)
+            if (idx >= 0 && fileName.Length > 8)
             {
                 // Steps past a backslash right after the token so Path.Combine receives a relative
                 // part; a rooted second part would make Combine discard the folder.
-                if (tempbegin + percent.Length < fileName.Length && fileName[tempbegin + percent.Length] == '\\')
-                    tempbegin++;
+                if (idx + percent.Length < fileName.Length && fileName[idx + percent.Length] == '\\')
+                    idx++;
                 // Any text before the token is dropped; only the part after it is kept.
-                subfileName = Path.Combine(action(), fileName.Substring(Math.Min(tempbegin + percent.Length, fileName.Length)));
+                subfileName = Path.Combine(action(), fileName.Substring(Math.Min(idx + percent.Length, fileName.Length)));
             }
             return subfileName;
         }
