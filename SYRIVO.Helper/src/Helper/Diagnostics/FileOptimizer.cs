@@ -24,7 +24,7 @@ namespace SYRIVO.Helper.Diagnostics
 
         public static string ReplacePercent(string fileName, string percent, Func<string> action)
         {
-            string subfileName = fileName;
+            string newFileName = fileName;
             int idx = fileName.ToUpper().IndexOf(percent);
             // The token match ignores case, since the name is upper-cased, but the token itself
             // must be given in upper case. Names of 8 characters or fewer are returned unchanged.
@@ -35,9 +35,9 @@ namespace SYRIVO.Helper.Diagnostics
                 if (idx + percent.Length < fileName.Length && fileName[idx + percent.Length] == '\\')
                     idx++;
                 // Any text before the token is dropped; only the part after it is kept.
-                subfileName = Path.Combine(action(), fileName.Substring(Math.Min(idx + percent.Length, fileName.Length)));
+                newFileName = Path.Combine(action(), fileName.Substring(Math.Min(idx + percent.Length, fileName.Length)));
             }
-            return subfileName;
+            return newFileName;
         }
 
         /// <summary>
