@@ -13,15 +13,13 @@ namespace SYRIVO.Helper.Diagnostics
     /// <param name="fileName"></param>
     /// <returns></returns>
     public static string ReplaceTemp(string fileName) {
-      string newFileName = ReplacePercent(fileName, "%TEMP%", Path.GetTempPath);
-      return newFileName;
+      return ReplacePercent(fileName, "%TEMP%", Path.GetTempPath);
     }
 
     public static string ReplaceCommonAppData(string fileName) {
-      string newFileName = ReplacePercent(fileName, "%COMMONAPPDATA%",
+      return ReplacePercent(fileName, "%COMMONAPPDATA%",
            () =>
              Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
-      return newFileName;
     }
 
     public static string ReplacePercent(string fileName, string percent, Func<string> action) {
