@@ -14,7 +14,7 @@ namespace SYRIVO.Helper.Common.ComponentModel
         private static readonly ConcurrentDictionary<Assembly, ResourceManager> _resourceManagerDictionary = new ConcurrentDictionary<Assembly, ResourceManager>();
 
         private static DisplayAttribute GetDisplayAttribute(MemberInfo memberInfo) => 
-            ((DisplayAttribute) Attribute.GetCustomAttributes(memberInfo, typeof(DisplayAttribute), true).FirstOrDefault<Attribute>());
+            (DisplayAttribute)Attribute.GetCustomAttributes(memberInfo, typeof(DisplayAttribute), true).FirstOrDefault();
 
         /// <summary>
         /// Looks up "Namespace_Type_Member" in the assembly's DisplayNames resource, e.g.
