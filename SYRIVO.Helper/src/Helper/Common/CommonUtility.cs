@@ -63,10 +63,10 @@ namespace SYRIVO.Helper.Common {
 				matching += item;
 			}
 
-			var finda = ipAddresses.Where(ipAddress_ => ipAddress_.StartsWith(matching, StringComparison.OrdinalIgnoreCase)).ToList();
+			var foundIpAddresses = ipAddresses.Where(ipAddress_ => ipAddress_.StartsWith(matching, StringComparison.OrdinalIgnoreCase)).ToList();
 
-			if (!string.IsNullOrEmpty(matching) && finda.Count == 1) {
-				return finda.Single();
+			if (!string.IsNullOrEmpty(matching) && foundIpAddresses.Count == 1) {
+				return foundIpAddresses.Single();
 			}
 
 			return string.Empty;
@@ -114,9 +114,9 @@ namespace SYRIVO.Helper.Common {
             var hashBytes = hashProvider.ComputeHash(CommonUtility.ObjectToByteArray(parameters[0]));
 
             for (int i = 1; i < parameters.Length; i++) {
-                var provider = hashProvider.ComputeHash(ObjectToByteArray(parameters[i]));
+                var parameterHashBytes = hashProvider.ComputeHash(ObjectToByteArray(parameters[i]));
                 for (int j = 0; j < hashBytes.Length; j++) {
-                    hashBytes[j] ^= provider[j];
+                    hashBytes[j] ^= parameterHashBytes[j];
                 }
             }
 

@@ -85,10 +85,10 @@ namespace SYRIVO.Helper.Common {
 		public static bool TryConvertToEnumOrDefault<TEnum>(out TEnum result, string value) where TEnum : struct {
 			result = default(TEnum);
 
-			TEnum? value_;
-			if(TryConvertToEnum<TEnum>(out value_, value)) {
-				if(value_.HasValue) {
-					result = value_.Value;
+			TEnum? nullableResult;
+			if(TryConvertToEnum<TEnum>(out nullableResult, value)) {
+				if(nullableResult.HasValue) {
+					result = nullableResult.Value;
 				}
 
 				return true;
@@ -131,7 +131,7 @@ namespace SYRIVO.Helper.Common {
 			var enumType = typeof(TEnum);
 			CheckEnumType(enumType);
 
-			var keyValueList = (List<KeyValuePair<TEnum, string>>)(object)_localizedValuesDictionary.AddOrUpdate(enumType, new Func<Type, IList>(type_ => AddLocalizedValues<TEnum>(type_)), new Func<Type, IList, IList>((type_, list_) => list_));
+			var keyValueList = (List<KeyValuePair<TEnum, string>>)_localizedValuesDictionary.AddOrUpdate(enumType, type_ => AddLocalizedValues<TEnum>(type_), (type_, list_) => list_);
 
 			if(except != null) {
 				keyValueList = keyValueList.Where(element_ => !except.Contains(element_.Key)).ToList();

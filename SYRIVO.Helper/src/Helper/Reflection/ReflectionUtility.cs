@@ -8,7 +8,7 @@ namespace SYRIVO.Helper.Reflection
 {
 	public static class ReflectionUtility
 	{
-		#region "\x304A"
+		#region
 		// 変数
 		private static readonly ConcurrentDictionary<object, ConstructorInfo> _cachedConstructorInfoDictionary = new ConcurrentDictionary<object, ConstructorInfo>();
 		private static readonly ConcurrentDictionary<object, MethodInfo> _cachedMethodInfoDictionary = new ConcurrentDictionary<object, MethodInfo>();
@@ -16,7 +16,7 @@ namespace SYRIVO.Helper.Reflection
 		private const BindingFlags _allStatic = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
 		private const BindingFlags _allInstance = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 		#endregion
-		#region "\x304A"
+		#region
 		// インスタンスオブジェクトの作成を行う
 
 		/// <summary>
@@ -105,7 +105,7 @@ namespace SYRIVO.Helper.Reflection
 		{
 			instance = null;
 
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// With no arguments this looks for the parameterless constructor, including a
 			// non-public one.
 			var constructorInfo = GetCachedConstructorInfo(type, parameterTypes, _allInstance);
@@ -120,7 +120,7 @@ namespace SYRIVO.Helper.Reflection
 			return (instance != null);
 		}
 		#endregion
-		#region "\x304A"
+		#region
 		// フィールドの値取得および書き込みに関する処理
 
 		/// <summary>
@@ -266,7 +266,7 @@ namespace SYRIVO.Helper.Reflection
 			fieldInfo.SetValue(instance, newValue);
 		}
 		#endregion
-		#region "\x304A"
+		#region
 		// プロパティの値取得、書き込みに関する処理
 
 		/// <summary>
@@ -446,7 +446,7 @@ namespace SYRIVO.Helper.Reflection
 			return GetCachedMemberInfo(type, propertyName, _allInstance, (typeToCheck_) => typeToCheck_.GetProperty(propertyName, _allInstance)) != null;
 		}
 		#endregion
-		#region "\x304A"
+		#region
 		// メソッドの呼び出しに関する処理
 
 		/// <summary>
@@ -499,7 +499,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvoke<TResult>(object instance, out TResult result, string methodName, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// No type arguments are passed, so a generic method definition is never closed here.
 			// Parameters that use its type parameters do not accept ordinary argument types, so
 			// such a method is normally skipped.
@@ -569,7 +569,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeStatic<TResult>(Type type, out TResult result, string methodName, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// Only static methods declared on this exact type are searched. Unlike fields and
 			// properties, base types are not walked.
 			var methodInfo = GetCachedMethodInfo(type, methodName, new Type[0], parameterTypes, _allStatic);
@@ -664,7 +664,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeGeneric<TResult>(object instance, out TResult result, string methodName, Type genericArgumentType, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// Only the given type argument is applied. A method that takes two type parameters
 			// is skipped.
 			var methodInfo = GetCachedMethodInfo(instance.GetType(), methodName, new[] { genericArgumentType }, parameterTypes, _allInstance);
@@ -709,7 +709,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeGeneric<TResult>(object instance, out TResult result, string methodName, Type genericArgumentType1, Type genericArgumentType2, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			// Two type arguments: a generic method of the same name that takes one type
 			// parameter is skipped.
 			var methodInfo = GetCachedMethodInfo(instance.GetType(), methodName, new[] { genericArgumentType1, genericArgumentType2 }, parameterTypes, _allInstance);
@@ -804,7 +804,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeGenericStatic<TResult>(Type type, out TResult result, string methodName, Type genericArgumentType, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			var methodInfo = GetCachedMethodInfo(type, methodName, new[] { genericArgumentType }, parameterTypes, _allStatic);
 
 			result = default(TResult);
@@ -847,7 +847,7 @@ namespace SYRIVO.Helper.Reflection
 		/// <param name="parameters">引数</param>
 		public static bool TryInvokeGenericStatic<TResult>(Type type, out TResult result, string methodName, Type genericArgumentType1, Type genericArgumentType2, object[] parameters = null)
 		{
-			var parameterTypes = GerParameterTypes(parameters);
+			var parameterTypes = GetParameterTypes(parameters);
 			var methodInfo = GetCachedMethodInfo(type, methodName, new[] { genericArgumentType1, genericArgumentType2 }, parameterTypes, _allStatic);
 
 			result = default(TResult);
@@ -925,9 +925,9 @@ namespace SYRIVO.Helper.Reflection
 			return typeof(T).GetMember(GetPropertyName(expression), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Single();
 		}
 		#endregion
-		#region "\x304A"
+		#region
 		// 内部関数
-		private static Type[] GerParameterTypes(object[] parameters = null)
+		private static Type[] GetParameterTypes(object[] parameters = null)
 		{
 			// A null array is treated as no arguments, which selects the parameterless overload or
 			// constructor.
@@ -1082,10 +1082,10 @@ namespace SYRIVO.Helper.Reflection
 			for (var typeToCheck = type; typeToCheck != null; typeToCheck = typeToCheck.BaseType)
 			{
 				// 要素の型情報からメンバーのクラス情報を取得し、見つかったら返す
-				var getMemberInfo = getMemberInfoFunction.Invoke(typeToCheck);
-				if (getMemberInfo != null)
+				var memberInfo = getMemberInfoFunction.Invoke(typeToCheck);
+				if (memberInfo != null)
 				{
-					return getMemberInfo;
+					return memberInfo;
 				}
 			}
 
