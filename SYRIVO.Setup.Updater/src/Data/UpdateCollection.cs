@@ -125,8 +125,8 @@ namespace SYRIVO.Setup.Updater.Data
 				throw new ArgumentNullException("sVersion");
 			}
 
-			string[] hex = sVersion.Split('.');
-			if (hex.Length < 2)
+			string[] parts = sVersion.Split('.');
+			if (parts.Length < 2)
 			{
 				throw new ArgumentException("Version", sVersion);
 			}
@@ -136,15 +136,15 @@ namespace SYRIVO.Setup.Updater.Data
 			uint patch = 0;
 			uint build = 0;
 
-			UInt32.TryParse(hex[0], out major);
-			UInt32.TryParse(hex[1], out minor);
-			if (hex.Length > 2)
+			UInt32.TryParse(parts[0], out major);
+			UInt32.TryParse(parts[1], out minor);
+			if (parts.Length > 2)
 			{
-				UInt32.TryParse(hex[2], out patch);
+				UInt32.TryParse(parts[2], out patch);
 			}
-			if (hex.Length > 3)
+			if (parts.Length > 3)
 			{
-				UInt32.TryParse(hex[3], out build);
+				UInt32.TryParse(parts[3], out build);
 			}
 
 			MajorVersion = major;
