@@ -33,7 +33,7 @@ namespace SYRIVO.Setup.Updater.Interfaces
 
         private static void ReplaceDataContractSerializerOperationBehavior(OperationDescription description)
         {
-            DataContractSerializerOperationBehavior dcsOperationBehavior = description.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+            DataContractSerializerOperationBehavior dcsOperationBehavior = description.Behaviors.Find<DataContractSerializerOperationBehavior>();
             
             if (dcsOperationBehavior != null)
             {
