@@ -8,7 +8,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
     /// Maps files reported by the base class's in-progress downloads to pending patch installations
     /// in it, matched by file name.
     /// </summary>
-    public class PatchDownloadManager : DownloadManager
+    public partial class PatchDownloadManager : DownloadManager
     {
         public IEnumerable<Patch> GetDownloadingPatches(Package package)
         {
