@@ -73,12 +73,12 @@ namespace SYRIVO.Setup.Updater.TrayApp
             _downloadManager.AllFilesDownloaded += downloadManager_AllFilesDownloaded;
             // Download errors go through the retry-aware handler. Installer errors below always
             // end in Error.
-            _downloadManager.ErrorOccured += connectionManager_ErrorOccured;
+            _downloadManager.ErrorOccured += downloadManager_ErrorOccured;
             _downloadManager.DownloadProgess += downloadManagerDownloadProgess;
             _downloadManager.NewMessage += downloadManagerNewMessage;
             // The installer reads patch files from the same folder the downloader writes to.
             _installerClient = new InstallerClient(_downloadManager.DownloadFolder);
-            _installerClient.ErrorOccured += downloadManager_ErrorOccured;
+            _installerClient.ErrorOccured += installerClient_ErrorOccured;
             _installerClient.RebootRequired += installerClient_RebootRequired;
             _installerClient.Progress += installerClient_Progress;
             _installerClient.Canceled += installerClient_Canceled;
@@ -542,7 +542,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
                 RebootRequired(this, null);
         }
 
-        void downloadManager_ErrorOccured(object sender, ErrorOccuredEventArgs e)
+        void installerClient_ErrorOccured(object sender, ErrorOccuredEventArgs e)
         {
             // The stored LastErrorType comes from the installer's event, but the error raised to
             // listeners always carries AfterInstall.
@@ -589,7 +589,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
             return Updates.Count > 0;
         }
 
-        void connectionManager_ErrorOccured(object sender, ErrorOccuredEventArgs e)
+        void downloadManager_ErrorOccured(object sender, ErrorOccuredEventArgs e)
         {
             LoggingManager.TraceError(string.Format(SYRIVO.Setup.Updater.TrayApp.Properties.Resources.Controller_connectionManager_ErrorOccured_Error_occured_,
                                                     e.Message));
@@ -755,10 +755,10 @@ namespace SYRIVO.Setup.Updater.TrayApp
             if (disposing)
             {
                 _downloadManager.AllFilesDownloaded -= downloadManager_AllFilesDownloaded;
-                _downloadManager.ErrorOccured -= connectionManager_ErrorOccured;
+                _downloadManager.ErrorOccured -= downloadManager_ErrorOccured;
                 _downloadManager.DownloadProgess -= downloadManagerDownloadProgess;
                 _downloadManager.NewMessage -= downloadManagerNewMessage;
-                _installerClient.ErrorOccured -= downloadManager_ErrorOccured;
+                _installerClient.ErrorOccured -= installerClient_ErrorOccured;
                 _installerClient.RebootRequired -= installerClient_RebootRequired;
                 _installerClient.Progress -= installerClient_Progress;
                 _configuration.PropertyChanged -= configuration_PropertyChanged;
