@@ -401,11 +401,11 @@ namespace SYRIVO.Setup.Updater.TrayApp
         {
             var list = new List<DownloadFile>();
             Updates.BundleInstallations.RemoveUnwantedDescendants();
-            foreach (var bundleInstallation1 in Updates.BundleInstallations)
+            foreach (var bundleInstallation in Updates.BundleInstallations)
             {
-                foreach (var bundleInstallation in bundleInstallation1.Descendants)
+                foreach (var descendant in bundleInstallation.Descendants)
                 {
-                    list.Add(new DownloadFile() { Id = bundleInstallation.Id, Url = bundleInstallation.BundleToInstall.Download.Url });
+                    list.Add(new DownloadFile() { Id = descendant.Id, Url = descendant.BundleToInstall.Download.Url });
                 }
             }
 
