@@ -649,11 +649,11 @@ namespace SYRIVO.Setup.Updater.TrayApp
         {
             foreach (var downloadFile in downloadFiles)
             {
-                var productInstallation = Updates.ProductInstallations.SelectMany(x => x.PatchInstallations).FirstOrDefault(innerPatch => innerPatch.Id == downloadFile.Id);
-                if (productInstallation != null)
+                var patchInstallation = Updates.ProductInstallations.SelectMany(x => x.PatchInstallations).FirstOrDefault(innerPatch => innerPatch.Id == downloadFile.Id);
+                if (patchInstallation != null)
                 {
-                    LoggingManager.TraceInformation(string.Format(SYRIVO.Setup.Updater.TrayApp.Properties.Resources.Controller_downloadManager_AllFilesDownloaded_Setting__0__path_to__1_, productInstallation.PatchToInstall.DisplayName, downloadFile.LocalFilePath));
-                    productInstallation.LocalFilePath = downloadFile.LocalFilePath;
+                    LoggingManager.TraceInformation(string.Format(SYRIVO.Setup.Updater.TrayApp.Properties.Resources.Controller_downloadManager_AllFilesDownloaded_Setting__0__path_to__1_, patchInstallation.PatchToInstall.DisplayName, downloadFile.LocalFilePath));
+                    patchInstallation.LocalFilePath = downloadFile.LocalFilePath;
                 }
             }
         }
