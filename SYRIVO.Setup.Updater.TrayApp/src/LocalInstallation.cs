@@ -90,10 +90,10 @@ namespace SYRIVO.Setup.Updater.TrayApp
 						// lookup itself, leaves this product out of the result.
 						if (!string.IsNullOrEmpty(version))
 						{
-							var asposedVersion = VersionType.CreateVersion(version);
+							var currentVersion = VersionType.CreateVersion(version);
 							actualProduct.DisplayName = name;
 							actualProduct.UpgradeCode = upgradeCode;
-							actualProduct.CurrentVersion = asposedVersion;
+							actualProduct.CurrentVersion = currentVersion;
 
 							IEnumerable<Guid> productCodes;
 							// A simulated entry must contain '@' followed by a valid GUID.
@@ -114,7 +114,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
 							var report = new System.Text.StringBuilder("Liste installierter Updates\r\n");
 							report.AppendLine();
 							report.AppendLine("  ProductName : {0}".FormatString(actualProduct.DisplayName));
-							report.AppendLine("  Version     : {0}".FormatString(asposedVersion));
+							report.AppendLine("  Version     : {0}".FormatString(currentVersion));
 
 							actualProduct.Packages = new PatchCollection();
 							foreach (Guid productCode in productCodes)
