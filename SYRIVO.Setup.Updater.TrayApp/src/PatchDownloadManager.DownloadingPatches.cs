@@ -16,13 +16,13 @@ namespace SYRIVO.Setup.Updater.TrayApp
             {
                 // Only the first installation with this file name is used; a file with no matching
                 // installation is skipped, not reported.
-                PatchInstallation progress = it.Where(p => p.FileName == downloadingFile)
+                PatchInstallation patchInstallation = it.Where(p => p.FileName == downloadingFile)
                                                .FirstOrDefault();
-                if (progress != null)
+                if (patchInstallation != null)
                 {
                     // Lazy iterator: it is read each time the caller advances, not when the method
                     // is called.
-                    yield return progress.PatchToInstall;
+                    yield return patchInstallation.PatchToInstall;
                 }
             }
         }
@@ -31,11 +31,11 @@ namespace SYRIVO.Setup.Updater.TrayApp
         {
             foreach (string downloadingFile in GetDownloadingFiles())
             {
-                PatchInstallation progress = it.Where(p => p.FileName == downloadingFile)
+                PatchInstallation patchInstallation = it.Where(p => p.FileName == downloadingFile)
                                                .FirstOrDefault();
-                if (progress != null)
+                if (patchInstallation != null)
                 {
-                    yield return progress;
+                    yield return patchInstallation;
                 }
             }
         }
