@@ -85,7 +85,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
 		/// Cleanup of leaking resources.
 		/// </summary>
 		/// <param name="disposing"></param>
-		private void DisposeLeakFiles(bool disposing)
+		private void Dispose(bool disposing)
 		{
 		}
 
@@ -98,14 +98,14 @@ namespace SYRIVO.Setup.Updater.TrayApp
 		/// </summary>
 		public void Dispose()
 		{
-			this.DisposeLeakFiles(true);
+			this.Dispose(true);
 			GC.SuppressFinalize(this);
 			
 		}
 
 		~RetryCounter()
 		{
-			this.DisposeLeakFiles(false);
+			this.Dispose(false);
 		}
 
 		#endregion 
