@@ -186,8 +186,7 @@ namespace SYRIVO.Setup.Updater.TrayApp
             {
                 IBTUpdateCheckDienst proxy = factory.CreateChannel();
                 var req = new CheckVersionRequest { InstalledProducts = products, ConsumerId = new ComsumerId { AbschlussAgenturNummer = hashedConsumerId } };
-                var res = proxy.CheckVersion(req);
-                updates = res.CheckedUpdates;
+                updates = proxy.CheckVersion(req).CheckedUpdates;
             }
 
             return updates;
